@@ -1,0 +1,5 @@
+using CYRIVO.DataGate.Client;
+
+namespace CYRIVO.VisualRPG.Runtime
+{
+}

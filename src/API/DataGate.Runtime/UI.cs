@@ -1,0 +1,8 @@
+using CYRIVO.DataGate.Common;
+using CYRIVO.DataGate.Client;
+
+namespace CYRIVO.VisualRPG.Runtime
+{
+#region WorkStation Response Records
+#endregion
+}
