@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using CYRIVO.Runtime;
-using CYRIVO.Utilities;
 using CYRIVO.DataGate.Client;
 using System.Data;
 

@@ -8,7 +8,6 @@ using System.Xml;
 using CYRIVO.DataGate.Client;
 using CYRIVO.DataGate.Common;
 using CYRIVO.DataGate.Providers;
-using CYRIVO.Monarch.WebformDDS;
 using System.ComponentModel;
 using System.IO;
 

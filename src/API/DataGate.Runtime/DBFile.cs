@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using CYRIVO.DataGate.Client;
 
-using DbColumnProperties = System.Collections.Generic.IDictionary<CYRIVO.DataGate.Client.DbFileColumnTag, string>;
 
 namespace CYRIVO.VisualRPG.Runtime
 {

@@ -3,6 +3,4 @@ using CYRIVO.DataGate.Client;
 
 namespace CYRIVO.VisualRPG.Runtime
 {
-  using Symbols = CYRIVO.DataGate.Common.Symbols;
-  using DataQueue = CYRIVO.DataGate.Client.DataQueue;
 }

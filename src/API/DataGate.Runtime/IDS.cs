@@ -2,7 +2,6 @@ using CYRIVO.DataGate.Client;
 
 namespace CYRIVO.VisualRPG.Runtime
 {
-  using FileArray = CYRIVO.DataGate.Client.FileArray;
 
   /// <summary>Generated code will call out to these methods on within a DS subroutine object</summary>
   public interface IDS

@@ -9,6 +9,7 @@ namespace CYRIVO.VisualRPG.Runtime
     StarTotL = 4,
     StarOfL = 5,
     StarDetC = 6,
-    StarCancl = 7
+    StarCancl = 7,
+    Return = 8
   }
 }

@@ -419,7 +419,7 @@ namespace CYRIVO.QSys.Runtime
       }
 
       if (dbShareType != FileShareType.File) // FileShare type may have been provided in OP or via RCLRSC
-        fileAdapter.OpenAttributes.ShareTypes = dbShareType;
+        fileAdapter.OpenAttributes.ShareTypes = (ShareTypes)dbShareType;
 
       fileAdapter.OpenAttributes.FileLocks = FileLocks.No;
       if (accessMode == AccessMode.Delete)
@@ -617,7 +617,7 @@ namespace CYRIVO.QSys.Runtime
       }
       if (isLastSharedFile)
       {
-        if (fileAdapter != null && fileAdapter.Connection.State != ConnectionState.Closed)
+        if (fileAdapter != null && fileAdapter.Connection.State != AdgConnectionState.Closed)
           fileAdapter.Close();
       }
 

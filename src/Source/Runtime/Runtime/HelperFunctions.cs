@@ -9,7 +9,6 @@ using System.IO;
 using System.Globalization;
 
 using CYRIVO.DataGate.Common;
-using CYRIVO.DataGate.ClientCommon; 
 using CYRIVO.VisualRPG.Runtime;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -1280,7 +1279,7 @@ namespace CYRIVO.VisualRPG.Runtime
             }
 
             return FixedDecimal.Trim(htest, integrals, decimals,
-                                       (halfAdjust ? FixedDecimal.vxAdjust.Adjust : FixedDecimal.vxAdjust.NoAdjust),
+                                       (halfAdjust ? FixedDecimal.vxAdjust.vxAD_RoundUp : FixedDecimal.vxAdjust.vxAD_Truncate),
                                        false
                                       );
         }

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 
-using VirtualTerm.Common;
 
 namespace CYRIVO.VisualRPG.Runtime {
   [EditorBrowsable(EditorBrowsableState.Never)]

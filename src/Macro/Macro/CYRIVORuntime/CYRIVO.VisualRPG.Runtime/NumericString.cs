@@ -193,7 +193,7 @@ namespace CYRIVO.VisualRPG.Runtime
 						}
 					}
 
-					negativeSign = negativeSign.Remove(i + decimals, negativeSign.Length - (i+decimals));
+					negativeSign = negativeSign.Remove(i + decimals + 1, negativeSign.Length - (i+decimals+1));
 					return negativeSign;
 				}
 
