@@ -1,8 +1,9 @@
-// Stand-in for the DataGate client (CYRIVO.DataGate.Client): connection, file adapter, transactions and
-// database objects. The maker's library and its server cannot be had.
+// Stand-in for the DataGate client (CYRIVO.DataGate.Client): the connection to the in-process store of
+// Store.cs, commitment control and the database objects (directories, members, files, library list).
+// The maker's library and its server cannot be had.
 using System;
-using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using CYRIVO.DataGate.Common;
 using CYRIVO.DataGate.DataLink;
@@ -16,21 +17,90 @@ namespace CYRIVO.DataGate.Client
         void Rollback();
     }
 
+    /// <summary>
+    /// A connection to the in-process store named by the source profile's Server. The stand-in is no sign-in
+    /// service: it accepts the user and password it is given.
+    /// </summary>
     public class AdgConnection : IDisposable
     {
-        public AdgConnection(SourceProfile sp) { throw new NotImplementedException(); }
-        public AdgConnection(SourceProfile sp, IExchange5250 exchange) { throw new NotImplementedException(); }
+        internal readonly Store Store;
+        internal readonly SourceProfile Profile;
+        internal readonly IExchange5250 Exchange;
+        internal string[] CurrentUserLibraries = new string[0];
+        internal Transaction Transaction;
 
-        public AdgConnectionState State { get { throw new NotImplementedException(); } }
+        public AdgConnection(SourceProfile sp) : this(sp, null) { }
+
+        public AdgConnection(SourceProfile sp, IExchange5250 exchange)
+        {
+            Profile = sp.Copy();
+            Exchange = exchange;
+            Store = Store.ForServer(Profile.Server);
+        }
+
+        public AdgConnectionState State { get; private set; }
         public OpenAccessRpg OpenAccessRpg { get; set; }
         public string TerminalDeviceName { get; set; }
 
-        public void Open(OpenOptions options) { throw new NotImplementedException(); }
-        public void Close() { throw new NotImplementedException(); }
-        public void Dispose() { }
-        public ProtoLevel GetPeerVersion() { throw new NotImplementedException(); }
-        public int GetPeerAltCodePageID() { throw new NotImplementedException(); }
-        public IAdgTransaction BeginAutoTransaction(TransactionLevel level, string text, string extraParms) { throw new NotImplementedException(); }
+        /// <summary>The initial library list, then the current user libraries.</summary>
+        internal IEnumerable<string> LibraryList
+        {
+            get { return (Profile.InitialLibraryList ?? new string[0]).Concat(CurrentUserLibraries); }
+        }
+
+        public void Open(OpenOptions options) { State = AdgConnectionState.Open; }
+
+        public void Close()
+        {
+            if (Transaction != null) Transaction.Dispose();
+            State = AdgConnectionState.Closed;
+        }
+
+        public void Dispose() { Close(); }
+
+        /// <summary>The protocol level of the peer: the level the Open Access handler carries, else level 0.</summary>
+        public ProtoLevel GetPeerVersion() { return OpenAccessRpg?.ProtoLevel ?? new ProtoLevel(); }
+
+        /// <summary>The alternative code page of the interactive job: the exchange's.</summary>
+        public int GetPeerAltCodePageID() { return Exchange?.CodePage ?? 0; }
+
+        public IAdgTransaction BeginAutoTransaction(TransactionLevel level, string text, string extraParms)
+        {
+            if (Transaction != null) Transaction.Dispose();
+            return Transaction = new Transaction(this);
+        }
+    }
+
+    /// <summary>Commitment control: changes made through files opened under it are undone by Rollback back to the last Commit.</summary>
+    internal class Transaction : IAdgTransaction
+    {
+        private readonly AdgConnection connection;
+        private readonly List<Action> undo = new List<Action>();
+
+        public Transaction(AdgConnection connection) { this.connection = connection; }
+
+        public void Log(Action undoChange) { undo.Add(undoChange); }
+
+        public void Commit(string boundary)
+        {
+            lock (connection.Store) undo.Clear();
+        }
+
+        public void Rollback()
+        {
+            lock (connection.Store)
+            {
+                for (int i = undo.Count - 1; i >= 0; i--) undo[i]();
+                undo.Clear();
+            }
+        }
+
+        /// <summary>Ends commitment control, dropping what was not committed.</summary>
+        public void Dispose()
+        {
+            Rollback();
+            if (connection.Transaction == this) connection.Transaction = null;
+        }
     }
 
     public class OpenAttributes
@@ -41,52 +111,6 @@ namespace CYRIVO.DataGate.Client
         public int BlockingFactor { get; set; }
         public FileLocks FileLocks { get; set; }
         public int WaitForRecord { get; set; }
-    }
-
-    public class FileAdapter
-    {
-        public enum AdapterStatus { File_Closed = 0, File_Opened }
-
-        public AdgConnection Connection { get; set; }
-        public string FileName { get; set; }
-        public string MemberName { get; set; }
-        public AccessMode AccessMode { get; set; }
-        public OpenAttributes OpenAttributes { get; set; } = new OpenAttributes();
-        public AdapterStatus Status { get; private set; }
-        public string LibraryName { get { throw new NotImplementedException(); } }
-        public long RecordCount { get { throw new NotImplementedException(); } }
-        public long RRN { get { throw new NotImplementedException(); } }
-        public bool ExactSeek { get; private set; }
-        public int CurrentFormatIndex { get { throw new NotImplementedException(); } }
-        public int FormatRequested { get { throw new NotImplementedException(); } }
-        public Hashtable ExtendedResults { get { throw new NotImplementedException(); } }
-
-        public void Open(AdgDataSet dataSet) { throw new NotImplementedException(); }
-        public void OpenSimpleQuery(ref AdgDataSet dataSet, string queryFileName, string select, string[] keyFields, KeyUsages[] keyUsages) { throw new NotImplementedException(); }
-        public void Close() { throw new NotImplementedException(); }
-        public void SetFormat(string formatName) { throw new NotImplementedException(); }
-        public void ResetFormat() { throw new NotImplementedException(); }
-        public string GetFormatName(int index) { throw new NotImplementedException(); }
-        public void ReadRandomKey(AdgDataSet dataSet, ReadRandomMode mode, LockRequest lockRequest, AdgKeyTable key) { throw new NotImplementedException(); }
-        public void ReadRandomRRN(AdgDataSet dataSet, ReadRandomMode mode, LockRequest lockRequest, uint rrn) { throw new NotImplementedException(); }
-        public void CheckKey(AdgKeyTable key) { throw new NotImplementedException(); }
-        public void ReadSequential(AdgDataSet dataSet, ReadSequentialMode mode, LockRequest lockRequest) { throw new NotImplementedException(); }
-        public void ReadSequentialEqual(AdgDataSet dataSet, ReadEqualMode mode, LockRequest lockRequest, AdgKeyTable key) { throw new NotImplementedException(); }
-        public void ReadRange(AdgDataSet dataSet, RangeMode mode, LockRequest lockRequest, AdgKeyTable firstKey, RangeFirst rangeFirst, AdgKeyTable lastKey, RangeLast rangeLast) { throw new NotImplementedException(); }
-        public void SeekKey(SeekMode mode, AdgKeyTable key) { throw new NotImplementedException(); }
-        public void SeekRRN(SeekMode mode, int rrn) { throw new NotImplementedException(); }
-        public void SeekRange(RangeMode mode, AdgKeyTable firstKey, RangeFirst rangeFirst, AdgKeyTable lastKey, RangeLast rangeLast) { throw new NotImplementedException(); }
-        public void ForceEOD() { throw new NotImplementedException(); }
-        public void ReleaseCurrent() { throw new NotImplementedException(); }
-        public void AddRecord(AdgDataSet dataSet) { throw new NotImplementedException(); }
-        public void AddRecord(AdgDataSet dataSet, char[] optionIndicators) { throw new NotImplementedException(); }
-        public void ChangeCurrent(AdgDataSet dataSet) { throw new NotImplementedException(); }
-        public void DeleteCurrent() { throw new NotImplementedException(); }
-        public void DeleteKey(AdgKeyTable key) { throw new NotImplementedException(); }
-        public void DeleteRRN(uint rrn) { throw new NotImplementedException(); }
-        public void DeleteRange(AdgKeyTable firstKey, RangeFirst rangeFirst, AdgKeyTable lastKey, RangeLast rangeLast) { throw new NotImplementedException(); }
-        public PrintFormatProperties GetPrintProperties(string formatName) { throw new NotImplementedException(); }
-        public void ResetPrintAttr() { throw new NotImplementedException(); }
     }
 
     public interface IDirectory : IDisposable
@@ -120,11 +144,176 @@ namespace CYRIVO.DataGate.Client
 
     public static class AdgFactory
     {
-        public static IDirectory NewDirectory(AdgConnection connection, string name) { throw new NotImplementedException(); }
-        public static IMember NewMember(AdgConnection connection, string path) { throw new NotImplementedException(); }
-        public static IFileObject NewFile(AdgConnection connection, string path) { throw new NotImplementedException(); }
-        public static ILibraryList NewLibraryList(AdgConnection connection) { throw new NotImplementedException(); }
-        public static void ReadXml(AdgConnection connection, string directory, AdgObjectTypes type, XmlReader reader, XmlOptions options) { throw new NotImplementedException(); }
+        public static IDirectory NewDirectory(AdgConnection connection, string name) { return new DirectoryObject(connection, name); }
+
+        /// <summary>A member named as FILE/MEMBER or LIB/FILE/MEMBER.</summary>
+        public static IMember NewMember(AdgConnection connection, string path) { return new MemberObject(connection, path); }
+
+        public static IFileObject NewFile(AdgConnection connection, string path) { return new FileObject(connection, path); }
+
+        public static ILibraryList NewLibraryList(AdgConnection connection) { return new LibraryList(connection); }
+
+        /// <summary>Creates a file in the directory from the XML that IFileObject.WriteXml writes (with its records when options hold Data).</summary>
+        public static void ReadXml(AdgConnection connection, string directory, AdgObjectTypes type, XmlReader reader, XmlOptions options)
+        {
+            Store store = connection.Store;
+            lock (store)
+            {
+                if (!store.Libraries.TryGetValue(directory ?? "", out Library library))
+                {
+                    if ((options & XmlOptions.CreateLibraries) == 0) throw Store.NotFound("Library " + directory);
+                    store.Libraries[directory] = library = new Library { Name = directory };
+                }
+                FileDef file = FileDef.ReadXml(store, library, reader, options);
+                if (library.Files.ContainsKey(file.Name) && (options & XmlOptions.Replace) == 0)
+                    throw new dgException(dgErrorNumber.ObjectAlreadyExists, "File " + library.Name + "/" + file.Name + " already exists");
+                library.Files[file.Name] = file;
+            }
+        }
+
+        private class DirectoryObject : IDirectory
+        {
+            private readonly Store store;
+            private readonly string name;
+
+            public DirectoryObject(AdgConnection connection, string name) { store = connection.Store; this.name = name; }
+
+            public void Create()
+            {
+                lock (store)
+                {
+                    if (store.Libraries.ContainsKey(name)) throw new dgException(dgErrorNumber.ObjectAlreadyExists, "Library " + name + " already exists");
+                    store.Libraries[name] = new Library { Name = name };
+                }
+            }
+
+            public void Remove()
+            {
+                lock (store)
+                {
+                    if (store.GetLibrary(name).Files.Count > 0) throw new dgException(dgErrorNumber.DirectoryNotEmpty, "Library " + name + " still holds files");
+                    store.Libraries.Remove(name);
+                }
+            }
+
+            public void Dispose() { }
+        }
+
+        private class MemberObject : IMember
+        {
+            private readonly AdgConnection connection;
+            private readonly string filePath, name;
+
+            public MemberObject(AdgConnection connection, string path)
+            {
+                this.connection = connection;
+                string[] parts = Store.SplitPath(path);
+                name = parts[parts.Length - 1];
+                filePath = string.Join("/", parts.Take(parts.Length - 1));
+            }
+
+            private FileDef file { get { return connection.Store.FindFile(filePath, connection.LibraryList); } }
+
+            private Member member { get { return file.GetMember(connection.Store, name); } }
+
+            public void Create()
+            {
+                lock (connection.Store)
+                {
+                    FileDef f = file;
+                    if (f.Logical) throw new dgException(dgErrorNumber.ObjectAlreadyExists, "Members of logical file " + f.Path + " are its base file's");
+                    if (f.OwnMembers.Any(m => m.Name.Equals(name, StringComparison.OrdinalIgnoreCase))) throw new dgException(dgErrorNumber.ObjectAlreadyExists, "Member " + name + " already exists");
+                    f.OwnMembers.Add(new Member { Name = name });
+                }
+            }
+
+            public void Clear()
+            {
+                lock (connection.Store) member.Records.Clear();
+            }
+
+            /// <summary>Clears the member, then adds recordCount records holding each field's default value.</summary>
+            public void Initialize(InitMemberOptions options, int recordCount)
+            {
+                lock (connection.Store)
+                {
+                    Member m = member;
+                    if (options == InitMemberOptions.ClearMember) m.Records.Clear();
+                    for (int i = 0; i < recordCount; i++) m.Records.Add(file.NewRecord(connection.Store));
+                }
+            }
+
+            public void Remove()
+            {
+                lock (connection.Store) file.OwnMembers.Remove(member);
+            }
+
+            public void Rename(string newName)
+            {
+                lock (connection.Store)
+                {
+                    Member m = member;
+                    if (file.OwnMembers.Any(o => o != m && o.Name.Equals(newName, StringComparison.OrdinalIgnoreCase))) throw new dgException(dgErrorNumber.ObjectAlreadyExists, "Member " + newName + " already exists");
+                    m.Name = newName;
+                }
+            }
+
+            public void Dispose() { }
+        }
+
+        private class FileObject : IFileObject
+        {
+            private readonly AdgConnection connection;
+            private readonly string path;
+
+            public FileObject(AdgConnection connection, string path) { this.connection = connection; this.path = path; }
+
+            private FileDef file { get { lock (connection.Store) return connection.Store.FindFile(path, connection.LibraryList); } }
+
+            public IEnumerable<string> BaseObjects
+            {
+                get { FileDef f = file; return f.Logical ? new[] { f.Base(connection.Store).Path } : new string[0]; }
+            }
+
+            public AdgSubTypes AdgSubType { get { return file.Logical ? AdgSubTypes.LogicalFile : AdgSubTypes.PhysicalFile; } }
+
+            public void Remove()
+            {
+                lock (connection.Store) { FileDef f = file; f.Library.Files.Remove(f.Name); }
+            }
+
+            public void Rename(string newName)
+            {
+                lock (connection.Store)
+                {
+                    FileDef f = file;
+                    if (f.Library.Files.ContainsKey(newName)) throw new dgException(dgErrorNumber.ObjectAlreadyExists, "File " + f.Library.Name + "/" + newName + " already exists");
+                    f.Library.Files.Remove(f.Name);
+                    f.Name = newName;
+                    f.Library.Files[newName] = f;
+                }
+            }
+
+            public void WriteXml(XmlWriter writer, XmlOptions options)
+            {
+                lock (connection.Store) file.WriteXml(connection.Store, writer, options);
+            }
+
+            public void Dispose() { }
+        }
+
+        private class LibraryList : ILibraryList
+        {
+            private readonly AdgConnection connection;
+
+            public LibraryList(AdgConnection connection) { this.connection = connection; }
+
+            public string[] CurrentUserLibraries
+            {
+                get { return connection.CurrentUserLibraries; }
+                set { connection.CurrentUserLibraries = value ?? new string[0]; }
+            }
+        }
     }
 
     public enum PaperOrientation { Portrait = 0, Landscape }

@@ -21,6 +21,8 @@ namespace CYRIVO.DataGate.Common
         DoNotStartUnlimitedUsersServerFound,
         NoSuchFileObject,
         ObjectAlreadyExists,
+        DirectoryNotEmpty,
+        InvalidQuery,
         LevelCheck,
         FileOpenedReadOnly,
         SpoolFileAlreadyOpen,

@@ -1246,10 +1246,51 @@ namespace CYRIVO.QSys.Runtime
 
     private void readEqualRRN(string formatName, int rrn, bool noLock, bool previous)
     {
+      readEqualRRN(formatName, rrn, noLock, previous, populateFields);
     }
 
     private void readEqualRRN(string formatName, int rrn, bool noLock, bool previous, IDS intoDS)
     {
+      readEqualRRN(formatName, rrn, noLock, previous, () =>
+      {
+        if (intoDS is IDS2)
+          (intoDS as IDS2).LoadFromBuffer(dumpRecord(true));
+        else
+          intoDS.Load(dumpRecord(false));
+      });
+    }
+
+    private void readEqualRRN(string formatName, int rrn, bool noLock, bool previous, Action populate)
+    {
+      GlobalFlags.SetFlag("%eof", false);
+      IsEof = false;
+      if (!IsOpen)
+      {
+        FileNotOpenException ex = new FileNotOpenException(DclFileName);
+        LastException = ex; throw ex;
+      }
+      LastException = null;
+      try
+      {
+        LockRequest lockReq = noLock ? LockRequest.NoLock : LockRequest.NoWait;
+        setAndClearFormat(formatName);
+        fileAdapter.ReadRandomRRN(dataSet, ReadRandomMode.ExactKey, lockReq, (uint)(rrn - 1));
+
+        populate();
+      }
+      catch (dgException ex)
+      {
+        if (ex.Error == dgErrorNumber.Err_RecordNotFound || ex.Error == dgErrorNumber.Err_RecordAtEOF)
+        {
+          GlobalFlags.SetFlag("%eof", true);
+          IsEof = true;
+        }
+        else
+        {
+          LastException = new DataGateException(DclFileName, ex);
+          throw LastException;
+        }
+      }
     }
 
     [EditorBrowsable(EditorBrowsableState.Never)]
