@@ -36,7 +36,7 @@ namespace CYRIVO.VisualRPG.Runtime
         #region Internal Stuff.
 
         // For use in Factory() implementation.
-        internal static I400Factory the400Factory;
+        internal static I400Factory the400Factory = new Default400Factory();
 
         #endregion
 

@@ -58,8 +58,8 @@ namespace CYRIVO.DataGate.Client
 
         public void Dispose() { Close(); }
 
-        /// <summary>The protocol level of the peer: the level the Open Access handler carries, else level 0.</summary>
-        public ProtoLevel GetPeerVersion() { return OpenAccessRpg?.ProtoLevel ?? new ProtoLevel(); }
+        /// <summary>The protocol level of the peer (the IBM i host, which the stand-in has not: level 0).</summary>
+        public ProtoLevel GetPeerVersion() { return new ProtoLevel(); }
 
         /// <summary>The alternative code page of the interactive job: the exchange's.</summary>
         public int GetPeerAltCodePageID() { return Exchange?.CodePage ?? 0; }

@@ -1,5 +1,6 @@
 // Stand-in for the DataGate 5250 data link (CYRIVO.DataGate.DataLink): the IBM i interactive exchange and the
-// Open Access handler belong to the host system and cannot be had; these carry what they are given.
+// Open Access handler belong to the host system and cannot be had; these carry the code page and protocol
+// level they are given.
 namespace CYRIVO.DataGate.DataLink
 {
     public class ProtoLevel
@@ -11,6 +12,18 @@ namespace CYRIVO.DataGate.DataLink
     {
         public ProtoLevel ProtoLevel { get; set; }
         public int CodePage { get; set; }
+    }
+
+    public class Exchange5250 : CYRIVO.DataGate.Providers.IExchange5250
+    {
+        public Exchange5250(int codePage, bool skipInteractionBeforeOpenCompletes)
+        {
+            CodePage = codePage;
+            SkipInteractionBeforeOpenCompletes = skipInteractionBeforeOpenCompletes;
+        }
+
+        public int CodePage { get; private set; }
+        public bool SkipInteractionBeforeOpenCompletes { get; private set; }
     }
 }
 
