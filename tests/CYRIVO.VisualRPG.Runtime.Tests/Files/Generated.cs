@@ -32,6 +32,15 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
 </File>";
 
         /// <summary>A connected Database on a store of its own (a server name nobody else uses).</summary>
+        public static int Count(Database db, string filePath, string memberName = "*FIRST")
+        {
+            CUSTFILE file = new CUSTFILE(filePath, memberName: memberName);
+            file.Open(db, AccessMode.ReadOnly, false, false, ServerCursors.Default);
+            int count = (int)file.RecCount;
+            file.Close();
+            return count;
+        }
+
         public static Database Connect(string server = null)
         {
             Database db = new Database("DB" + Guid.NewGuid().ToString("N"));
@@ -68,8 +77,8 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         public string CITY = "";
         public decimal BALANCE;
 
-        public CUSTFILE(string filePath, bool isKeyed = true, string qrySelect = "*NONE", string qryKeyFlds = "", Action infSR = null, bool isFormatID = false)
-            : base("CUSTFILE", filePath, "*FIRST", 0, FileShareType.File, isFormatID, 0, qrySelect, qryKeyFlds, "*NAME", false, isKeyed, infSR)
+        public CUSTFILE(string filePath, bool isKeyed = true, string qrySelect = "*NONE", string qryKeyFlds = "", Action infSR = null, bool isFormatID = false, string memberName = "*FIRST")
+            : base("CUSTFILE", filePath, memberName, 0, FileShareType.File, isFormatID, 0, qrySelect, qryKeyFlds, "*NAME", false, isKeyed, infSR)
         {
         }
 
