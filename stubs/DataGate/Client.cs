@@ -350,10 +350,4 @@ namespace CYRIVO.DataGate.Client
         public string UserData { get; set; }
         public bool ProcessMacros { get; set; }
     }
-
-    public class PrintFormatProperties
-    {
-        public void SetValue(string fieldName, string propertyName, object value) { throw new NotImplementedException(); }
-        public object GetValue(string fieldName, string propertyName) { throw new NotImplementedException(); }
-    }
 }

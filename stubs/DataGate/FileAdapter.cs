@@ -62,6 +62,11 @@ namespace CYRIVO.DataGate.Client
 
         public void Open(AdgDataSet dataSet)
         {
+            if ((AccessMode & AccessMode.PrintOnly) != 0)
+            {
+                openReport(dataSet);
+                return;
+            }
             open(dataSet.Tables.Cast<DataTable>().Select(t => t.TableName));
             string[] ids = OpenAttributes.FormatIDs;
             if (ids != null && ids.Length > 0 && !string.IsNullOrEmpty(file.FormatId) && !ids.Contains(file.FormatId, StringComparer.OrdinalIgnoreCase))
@@ -119,6 +124,11 @@ namespace CYRIVO.DataGate.Client
 
         public void Close()
         {
+            if ((AccessMode & AccessMode.PrintOnly) != 0)
+            {
+                closeReport();
+                return;
+            }
             if (store != null)
                 lock (store) releaseLocks();
             Status = AdapterStatus.File_Closed;
@@ -139,7 +149,7 @@ namespace CYRIVO.DataGate.Client
 
         public void ResetFormat() { requestedFormat = 0; }
 
-        public string GetFormatName(int index) { return index < formats.Count ? formats[index] : file.FormatName; }
+        public string GetFormatName(int index) { return index < formats.Count ? formats[index] : file?.FormatName; }
 
         #endregion
 
@@ -420,6 +430,11 @@ namespace CYRIVO.DataGate.Client
 
         public void ForceEOD()
         {
+            if (report != null)
+            {
+                report.EndPage();
+                return;
+            }
             lock (store)
             {
                 releaseLocks();
@@ -579,10 +594,51 @@ namespace CYRIVO.DataGate.Client
 
         #region Printing
 
-        public Hashtable ExtendedResults { get { throw new NotImplementedException(); } }
-        public void AddRecord(AdgDataSet dataSet, char[] optionIndicators) { throw new NotImplementedException(); }
-        public PrintFormatProperties GetPrintProperties(string formatName) { throw new NotImplementedException(); }
-        public void ResetPrintAttr() { throw new NotImplementedException(); }
+        private Report report;
+        private string reportPath;
+        private AdgDataSet printBuffer;
+
+        private void openReport(AdgDataSet dataSet)
+        {
+            formats = dataSet.Tables.Cast<DataTable>().Select(t => t.TableName).ToList();
+            requestedFormat = 0;
+            printBuffer = dataSet;
+            PrintFileOpenAttr attributes = OpenAttributes as PrintFileOpenAttr;
+            reportPath = Report.PathOf(attributes, FileName);
+            report = Report.Open(reportPath, attributes?.DevAttr);
+            Status = AdapterStatus.File_Opened;
+        }
+
+        private void closeReport()
+        {
+            if (report != null) report.Close((AccessMode & AccessMode.PrintPreview) != 0);
+            else if (reportPath != null) Report.CloseStale(reportPath);
+            report = null;
+            Status = AdapterStatus.File_Closed;
+        }
+
+        private Report printing
+        {
+            get { return report ?? throw new dgException(dgErrorNumber.SpoolFileNotClosed, "No report is open"); }
+        }
+
+        /// <summary>PrintableWidth, PrintableLength, CursorY, OverflowHeight and PageCount of the report.</summary>
+        public Hashtable ExtendedResults { get { return printing.ExtendedResults; } }
+
+        /// <summary>Prints the requested format's row of the data set.</summary>
+        public void AddRecord(AdgDataSet dataSet, char[] optionIndicators)
+        {
+            DataTable format = dataSet.Tables[GetFormatName(requestedFormat)];
+            printing.Print(format, dataSet.ActiveRow != null && dataSet.ActiveRow.Table == format ? dataSet.ActiveRow : format.Rows[0]);
+        }
+
+        public PrintFormatProperties GetPrintProperties(string formatName)
+        {
+            DataTable format = printBuffer.Tables[formatName] ?? throw new dgException(dgErrorNumber.RecordFormatInUse, "Format " + formatName + " is not in the report");
+            return printing.Properties(format);
+        }
+
+        public void ResetPrintAttr() { printing.ResetProperties(); }
 
         #endregion
     }
