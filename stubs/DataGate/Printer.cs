@@ -127,7 +127,7 @@ namespace CYRIVO.DataGate.Client
             int next = 0;
             foreach (DataColumn column in format.Columns)
             {
-                if (!int.TryParse(Convert.ToString(p.GetValue(column.ColumnName, "direction")), out int direction) || (direction & 2) == 0) continue;
+                if (!int.TryParse(Convert.ToString(p.GetValue(column.ColumnName, "direction")), out int direction) || (direction & 4) == 0) continue;
                 string text = textOf(row[column], p.GetValue(column.ColumnName, "length"));
                 int at = int.TryParse(Convert.ToString(p.GetValue(column.ColumnName, "col")), out int col) && col > 0 ? col - 1 : next;
                 for (int i = 0; i < text.Length && at + i < width; i++)

@@ -22,10 +22,10 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             AdgDataSet ds = new AdgDataSet();
             DataTable heading = ds.Tables.Add("HEADING");
             heading.ExtendedProperties["spacea"] = "2";
-            Gen.Column(heading, "TITLE", typeof(string), "CHAR", 20, direction: "2").ExtendedProperties["col"] = "10";
+            Gen.Column(heading, "TITLE", typeof(string), "CHAR", 20, direction: "4").ExtendedProperties["col"] = "10";
             DataTable detail = ds.Tables.Add("DETAIL");
-            Gen.Column(detail, "CUSTNO", typeof(decimal), "ZONED", 5, 5, 0, "2").ExtendedProperties["col"] = "1";
-            Gen.Column(detail, "NAME", typeof(string), "CHAR", 10, direction: "2").ExtendedProperties["col"] = "8";
+            Gen.Column(detail, "CUSTNO", typeof(decimal), "ZONED", 5, 5, 0, "4").ExtendedProperties["col"] = "1";
+            Gen.Column(detail, "NAME", typeof(string), "CHAR", 10, direction: "4").ExtendedProperties["col"] = "8";
             return ds;
         }
 
