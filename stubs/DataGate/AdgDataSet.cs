@@ -15,7 +15,7 @@ namespace CYRIVO.DataGate.Client
         /// <summary>The row being written, read or updated.</summary>
         public DataRow ActiveRow { get; private set; }
 
-        public int CurrentFormatIndex { get { return currentFormatIndex; } set { currentFormatIndex = value; ActiveRow = null; } }
+        public int CurrentFormatIndex { get { return currentFormatIndex; } }
 
         public string CurrentFormatName { get { return currentFormatIndex >= 0 ? Tables[currentFormatIndex].TableName : null; } }
 

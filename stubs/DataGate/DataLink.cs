@@ -5,7 +5,6 @@ namespace CYRIVO.DataGate.DataLink
 {
     public class ProtoLevel
     {
-        public int Level { get; set; }
     }
 
     public class OpenAccessRpg

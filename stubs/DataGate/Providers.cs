@@ -45,7 +45,7 @@ namespace CYRIVO.DataGate.Providers
             }
         }
 
-        public SourceProfile Copy()
+        internal SourceProfile Copy()
         {
             SourceProfile copy = (SourceProfile)MemberwiseClone();
             copy.InitialLibraryList = InitialLibraryList?.ToArray();

@@ -91,13 +91,11 @@ namespace CYRIVO.Monarch
         private readonly HashSet<string> displayedSubfiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, int> currentRows = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 
-        public readonly string Name;
         public readonly AdgDataSet DataSet;
 
         public TextDisplayFile(TextDisplayProvider provider, string name, AdgDataSet dataSet)
         {
             this.provider = provider;
-            Name = name;
             DataSet = dataSet;
         }
 

@@ -140,7 +140,9 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             CUSTFILE file = open();
             file.CUSTNO = 50; file.NAME = "Emil"; file.CITY = "Paris"; file.BALANCE = 5.5m;
             file.Write("CUSTREC", IN);
-            Assert.Equal(5, file.RecCount);
+            file.CUSTNO = 51;
+            file.Write("CUSTREC");
+            Assert.Equal(6, file.RecCount);
 
             file.ChainKey("CUSTREC", file.Key("Paris", 50), false);
             file.BALANCE = 7.25m;
@@ -154,6 +156,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Assert.Equal(("Anne      ", -10m), (file.NAME, file.BALANCE));
 
             file.DeleteByKey("CUSTREC", file.Key("Paris", 50));
+            file.DeleteByKey("CUSTREC", file.Key("Paris", 51));
             file.DeleteByRRN("CUSTREC", 4);
             file.ChainKey("CUSTREC", file.Key("Oslo", 10), false);
             file.DeleteCurrent("CUSTREC");

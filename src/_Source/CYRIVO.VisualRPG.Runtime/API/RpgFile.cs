@@ -509,7 +509,7 @@ namespace CYRIVO.VisualRPG.Runtime {
 		}
 
 		public void Write(string formatName) {
-			try { write(formatName); }
+			try { write(formatName, (char[])null); }
 			catch { InfSR?.Invoke(); throw; }
 		}
 		public void Write(string formatName, IDS indDS) {
