@@ -638,7 +638,8 @@ namespace CYRIVO.DataGate.Client
             return printing.Properties(format);
         }
 
-        public void ResetPrintAttr() { printing.ResetProperties(); }
+        /// <summary>Restores the requested format's print properties.</summary>
+        public void ResetPrintAttr() { printing.ResetProperties(GetFormatName(requestedFormat)); }
 
         #endregion
     }

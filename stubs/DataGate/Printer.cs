@@ -87,7 +87,7 @@ namespace CYRIVO.DataGate.Client
             return p;
         }
 
-        public void ResetProperties() { properties.Clear(); }
+        public void ResetProperties(string formatName) { properties.Remove(formatName); }
 
         private static int number(DataTable format, string keyword)
         {

@@ -122,7 +122,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             report.SetPrintFieldPropertyValue("DETAIL", "NAME", "col", 20);
             Assert.Equal(20, report.GetPrintFieldPropertyValue("DETAIL", "NAME", "col"));
             report.Write("DETAIL", IN);
-            report.Feod("*FILE", true);
+            report.Feod("DETAIL", true);
             Assert.Equal("8", report.GetPrintFieldPropertyValue("DETAIL", "NAME", "col"));
             report.Write("DETAIL", IN);
             Assert.Throws<dgException>(() => report.GetPrintFieldPropertyValue("DETAIL", "NOSUCH", "col"));

@@ -39,7 +39,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             DataTable sfl = format(ds, "ORDSFL", ("issubfile", "true"), ("sflnxtchg", "95"));
             Gen.Column(sfl, "OPT", typeof(string), "CHAR", 1, direction: "6");
             Gen.Column(sfl, "ITEM", typeof(string), "CHAR", 6, direction: "4");
-            format(ds, "ORDCTL", ("sflctl", "ORDSFL"), ("sflclr", "90 | 89"), ("sfldsp", "91 & !90"), ("sfldspctl", "*TRUE"), ("sflinz", "*FALSE"),
+            format(ds, "ORDCTL", ("sflctl", "ORDSFL"), ("sflclr", "90 | 89"), ("sfldsp", "91 & !90"), ("sfldspctl", "*TRUE"), ("sflinz", "88"), ("sflrna", "true"),
                    ("sflpag", "3"), ("sflsiz", "3"), ("aidkeys", "CA03(03) PAGEDOWN(25)"), ("responseinds", "03 25"));
             Gen.Column(format(ds, "MSGSFL", ("issubfile", "true"), ("sflnxtchg", "*FALSE")), "MSGTXT", typeof(string), "CHAR", 40, direction: "4");
             format(ds, "MSGCTL", ("sflctl", "MSGSFL"), ("sflinz", "*TRUE"), ("sflpgmq", "*PGM"), ("sfldsp", "*TRUE"), ("sflclr", "*FALSE"), ("sfldspctl", "*FALSE"));
@@ -214,7 +214,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         }
 
         [Fact]
-        public void ControlConditionsEraseAndTheMessageSubfile()
+        public void ControlConditionsInitializationEraseAndTheMessageSubfile()
         {
             CUSTDSP dsp = loadedSubfile("PAGEDOWN\nENTER\n");
             set(91, 90);
@@ -222,6 +222,16 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Assert.DoesNotContain("ORDSFL[", screen.ToString());
             Assert.Equal(0, dsp.FeedbackSubfileRecords);
             Assert.Equal('1', IN[25]);
+
+            set(88);
+            dsp.Write("ORDCTL", IN);
+            Assert.Equal(3, ((DataSet)dsp.DataSet).Tables["ORDSFL"].Rows.Count);
+            Assert.Equal(0, dsp.FeedbackSubfileRecords);
+            set(95);
+            dsp.ITEM = "NEXT";
+            dsp.WriteSubfile("ORDSFL", 2, IN);
+            Assert.Equal(2, dsp.ReadNextChanged("ORDSFL", 0, IN));
+            Assert.Equal("NEXT", dsp.ITEM);
 
             dsp.Write("PROMPT", IN);
             set(80);
