@@ -211,6 +211,17 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         }
 
         [Fact]
+        public void InfsrReturnPoints()
+        {
+            CUSTFILE returning = open(infSR: () => { throw new InfSrException(InfSrReturnPoint.Return); });
+            returning.CUSTNO = 10; returning.CITY = "Oslo";
+            Assert.Throws<DataGateException>(() => returning.Write("CUSTREC", IN));
+            CUSTFILE getin = open(infSR: () => { throw new InfSrException("*GETIN"); });
+            getin.CUSTNO = 10; getin.CITY = "Oslo";
+            Assert.Equal(InfSrReturnPoint.StarGetIn, Assert.Throws<InfSrException>(() => getin.Write("CUSTREC", IN)).ReturnPoint);
+        }
+
+        [Fact]
         public void InputOnlyOpenRefusesChanges()
         {
             CUSTFILE file = open(AccessMode.ReadOnly);
