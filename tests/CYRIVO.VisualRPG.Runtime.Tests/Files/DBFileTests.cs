@@ -211,6 +211,17 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         }
 
         [Fact]
+        public void WriteFromAndChainIntoBufferDataStructures()
+        {
+            CUSTFILE file = open();
+            CUSTDS2 ds = new CUSTDS2 { CUSTNO = 77, NAME = "Zoe", CITY = "Kyiv", BALANCE = -12.34m };
+            file.Write("CUSTREC", IN, ds);
+            CUSTDS2 back = new CUSTDS2();
+            file.ChainKey("CUSTREC", file.Key("Kyiv", 77), true, back);
+            Assert.Equal((77m, "Zoe       ", "Kyiv    ", -12.34m), (back.CUSTNO, back.NAME, back.CITY, back.BALANCE));
+        }
+
+        [Fact]
         public void InfsrReturnPoints()
         {
             CUSTFILE returning = open(infSR: () => { throw new InfSrException(InfSrReturnPoint.Return); });

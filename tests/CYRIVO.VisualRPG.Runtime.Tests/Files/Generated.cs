@@ -155,4 +155,23 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         public void ObjectToParm(As400Program program, int[] indices, int dim) { }
         public void ParmToObject(As400Program program, int[] indices, int dim) { }
     }
+
+    // The same structure in the server's buffer layout (IDS2): zoned number, characters, packed balance.
+    public class CUSTDS2 : CUSTDS, IDS2
+    {
+        public void LoadFromBuffer(string source)
+        {
+            CUSTNO = MemUnit.MemUnitsToDecimal(source.Substring(0, 5), 5, 0);
+            NAME = source.Substring(5, 10);
+            CITY = source.Substring(15, 8);
+            BALANCE = HelperFunctions.MapToPacked(source.Substring(23, 5), 2);
+        }
+
+        public string DumpToBuffer()
+        {
+            return MemUnit.DecimalToMemUnits(CUSTNO, 5, 0) + NAME.PadRight(10) + CITY.PadRight(8) + HelperFunctions.MapFromPacked(BALANCE * 100, 9);
+        }
+
+        public int BufferLength { get { return 28; } }
+    }
 }
