@@ -139,7 +139,7 @@ namespace CYRIVO.DataGate.Client
             int index = formats.FindIndex(f => f.Equals(formatName, StringComparison.OrdinalIgnoreCase));
             if (index < 0)
             {
-                if (formats.Count > 0 && !formatName.Equals(file.FormatName, StringComparison.OrdinalIgnoreCase))
+                if (formats.Count > 0 && !formatName.Equals(file?.FormatName, StringComparison.OrdinalIgnoreCase))
                     throw new dgException(dgErrorNumber.RecordFormatInUse, "Format " + formatName + " is not in file " + file.Path);
                 formats.Add(formatName);
                 index = formats.Count - 1;
