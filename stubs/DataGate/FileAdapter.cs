@@ -239,6 +239,11 @@ namespace CYRIVO.DataGate.Client
 
         private Position at(int rrn, long offset) { return new Position { Key = recordKey(member.Records[rrn]), Tie = 2L * rrn + offset }; }
 
+        private Range rangeOf(AdgKeyTable firstKey, bool firstAfter, AdgKeyTable lastKey, RangeLast lastMode)
+        {
+            return new Range { First = keyValues(firstKey), FirstAfter = firstAfter, Last = keyValues(lastKey), LastMode = lastMode };
+        }
+
         private bool inRange(int rrn)
         {
             if (range == null) return true;
@@ -417,13 +422,7 @@ namespace CYRIVO.DataGate.Client
         {
             lock (store)
             {
-                range = new Range
-                {
-                    First = keyValues(firstKey),
-                    FirstAfter = rangeFirst == RangeFirst.StartAfter || mode == RangeMode.SetGreaterThan,
-                    Last = keyValues(lastKey),
-                    LastMode = rangeLast
-                };
+                range = rangeOf(firstKey, rangeFirst == RangeFirst.StartAfter || mode == RangeMode.SetGreaterThan, lastKey, rangeLast);
                 position = range.First == null ? new Position { Bof = true } : range.FirstAfter ? after(range.First) : before(range.First);
             }
         }
@@ -582,7 +581,7 @@ namespace CYRIVO.DataGate.Client
             {
                 checkWritable();
                 Range saved = range;
-                range = new Range { First = keyValues(firstKey), FirstAfter = rangeFirst == RangeFirst.StartAfter, Last = keyValues(lastKey), LastMode = rangeLast };
+                range = rangeOf(firstKey, rangeFirst == RangeFirst.StartAfter, lastKey, rangeLast);
                 List<int> doomed = ordered().Where(inRange).ToList();
                 range = saved;
                 if (doomed.Count == 0) throw error(dgErrorNumber.Err_RecordNotFound, "No record in the range of " + file.Path);

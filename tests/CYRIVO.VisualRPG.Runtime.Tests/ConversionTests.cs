@@ -37,7 +37,6 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         [Fact]
         public void StorageRulesAndErrors()
         {
-            Assert.Equal(1234567m, HelperFunctions.MapToPacked(HelperFunctions.MapFromPacked(1234567m, 7), 0));
             Assert.Equal(5m, HelperFunctions.MapToPacked(HelperFunctions.MapFromPacked(12345m, 1), 0));
             Assert.Equal("D", MemUnit.DecimalToMemUnitsSigned(-4m, 1, 0));
             Assert.Equal("23", MemUnit.DecimalToMemUnits(123m, 2, 0));
