@@ -383,7 +383,10 @@ namespace CYRIVO.VisualRPG.Runtime
         public void EndTpm()
         {
             if (transaction != null)
+            {
                 transaction.Dispose();
+                transaction = null;
+            }
             else
                 throw new TransactionNotStartedException();
         }

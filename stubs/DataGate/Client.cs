@@ -279,7 +279,12 @@ namespace CYRIVO.DataGate.Client
 
             public void Remove()
             {
-                lock (connection.Store) { FileDef f = file; f.Library.Files.Remove(f.Name); }
+                lock (connection.Store)
+                {
+                    FileDef f = file;
+                    if (connection.Store.LogicalFilesOver(f).Count > 0) throw new dgException(dgErrorNumber.FileHasDependents, "File " + f.Path + " has dependent logical files");
+                    f.Library.Files.Remove(f.Name);
+                }
             }
 
             public void Rename(string newName)
@@ -288,9 +293,11 @@ namespace CYRIVO.DataGate.Client
                 {
                     FileDef f = file;
                     if (f.Library.Files.ContainsKey(newName)) throw new dgException(dgErrorNumber.ObjectAlreadyExists, "File " + f.Library.Name + "/" + newName + " already exists");
+                    List<FileDef> logicals = connection.Store.LogicalFilesOver(f);
                     f.Library.Files.Remove(f.Name);
                     f.Name = newName;
                     f.Library.Files[newName] = f;
+                    foreach (FileDef logical in logicals) logical.BasePath = f.Path;
                 }
             }
 

@@ -22,6 +22,7 @@ namespace CYRIVO.DataGate.Common
         NoSuchFileObject,
         ObjectAlreadyExists,
         DirectoryNotEmpty,
+        FileHasDependents,
         InvalidQuery,
         LevelCheck,
         FileOpenedReadOnly,

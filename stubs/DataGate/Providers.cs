@@ -70,6 +70,18 @@ namespace CYRIVO.DataGate.Providers
         {
             return saved.Copy();
         }
+
+        /// <summary>Two profiles are the same system when they name the same server.</summary>
+        public static bool operator ==(UserSerializedSourceProfile a, UserSerializedSourceProfile b)
+        {
+            return ReferenceEquals(a, b) || (!ReferenceEquals(a, null) && !ReferenceEquals(b, null) && string.Equals(a.saved.Server ?? "", b.saved.Server ?? "", StringComparison.OrdinalIgnoreCase));
+        }
+
+        public static bool operator !=(UserSerializedSourceProfile a, UserSerializedSourceProfile b) { return !(a == b); }
+
+        public override bool Equals(object obj) { return this == obj as UserSerializedSourceProfile; }
+
+        public override int GetHashCode() { return StringComparer.OrdinalIgnoreCase.GetHashCode(saved.Server ?? ""); }
     }
 
     /// <summary>The process-wide registry of database names.</summary>

@@ -56,6 +56,16 @@ namespace CYRIVO.DataGate.Client
             throw NotFound("File " + path);
         }
 
+        /// <summary>The logical files built over the file.</summary>
+        public List<FileDef> LogicalFilesOver(FileDef file)
+        {
+            return Libraries.Values.SelectMany(l => l.Files.Values).Where(f =>
+            {
+                try { return f.Logical && f.Base(this) == file; }
+                catch (dgException) { return false; }
+            }).ToList();
+        }
+
         public static string[] SplitPath(string path)
         {
             return (path ?? "").Replace('\\', '/').Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Trim()).ToArray();
@@ -173,7 +183,7 @@ namespace CYRIVO.DataGate.Client
         public Member GetMember(Store store, string name)
         {
             List<Member> members = Members(store);
-            if (string.IsNullOrWhiteSpace(name) || name.Trim().Equals("*FIRST", StringComparison.OrdinalIgnoreCase) || (Logical && members.Count > 0 && !members.Any(m => same(m.Name, name))))
+            if (string.IsNullOrWhiteSpace(name) || name.Trim().Equals("*FIRST", StringComparison.OrdinalIgnoreCase) || (Logical && same(name, Name)))
             {
                 if (members.Count == 0) throw Store.NotFound("Member *FIRST of " + Path);
                 return members[0];

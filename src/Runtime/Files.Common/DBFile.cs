@@ -1272,11 +1272,19 @@ namespace CYRIVO.QSys.Runtime
       LastException = null;
       try
       {
+        ReadSequentialMode readSeqMode = previous ? ReadSequentialMode.PreviousRecord : ReadSequentialMode.NextRecord;
         LockRequest lockReq = noLock ? LockRequest.NoLock : LockRequest.NoWait;
         setAndClearFormat(formatName);
-        fileAdapter.ReadRandomRRN(dataSet, ReadRandomMode.ExactKey, lockReq, (uint)(rrn - 1));
-
-        populate();
+        fileAdapter.ReadSequential(dataSet, readSeqMode, lockReq);
+        if (fileAdapter.RRN == rrn - 1)
+        {
+          populate();
+          return;
+        }
+        if (!noLock)
+          Unlock();
+        GlobalFlags.SetFlag("%eof", true);
+        IsEof = true;
       }
       catch (dgException ex)
       {
@@ -1840,6 +1848,7 @@ namespace CYRIVO.QSys.Runtime
         FileNotOpenException ex = new FileNotOpenException(DclFileName);
         LastException = ex; throw ex;
       }
+      LastException = null;
       try
       {
         if (isStarFile(formatName))
@@ -1932,6 +1941,7 @@ namespace CYRIVO.QSys.Runtime
         FileNotOpenException ex = new FileNotOpenException(DclFileName);
         LastException = ex; throw ex;
       }
+      LastException = null;
       try
       {
         if (RpgFile.isStarFile(formatName))

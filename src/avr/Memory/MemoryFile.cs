@@ -52,16 +52,19 @@ namespace CYRIVO.VisualRPG.Runtime
         public void ClearFileData()
         {
             dataSet.Tables[0].Clear();
+            sflRRN = -1;
         }
 
         public void ClearFileData(int index)
         {
             dataSet.Tables[index].Clear();
+            sflRRN = -1;
         }
 
         public void ClearFileData(String name)
         {
             dataSet.Tables[name].Clear();
+            sflRRN = -1;
         }
 
         //------------------------------------------------------------------------------
@@ -115,6 +118,11 @@ namespace CYRIVO.VisualRPG.Runtime
             {
                 LastException = new FileNotOpenException(DclFileName);
                 throw LastException;
+            }
+
+            if (isStarFile(formatName))
+            {
+                formatName = dataSet.GetFormatName(0);
             }
 
             try

@@ -74,6 +74,19 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         }
 
         [Fact]
+        public void LogicalFilesFollowTheirBaseFile()
+        {
+            Gen.Create(db, "APP", Gen.ByName);
+            Assert.Equal(dgErrorNumber.FileHasDependents, Assert.Throws<dgException>(() => db.DeleteFile("APP/CUSTOMER")).Error);
+            Assert.Equal(dgErrorNumber.NoSuchFileObject, Assert.Throws<dgException>(() => db.ClearMember("APP/CUSTBYNAME", "NOSUCH")).Error);
+            Assert.Equal(4, Gen.Count(db, "APP/CUSTOMER"));
+            db.RenameFile("APP/CUSTOMER", "CUSTMAST");
+            Assert.Equal(new[] { 10m, 20m, 30m, 40m }, names(db, "APP/CUSTBYNAME"));
+            db.DeleteFile("APP/CUSTBYNAME");
+            db.DeleteFile("APP/CUSTMAST");
+        }
+
+        [Fact]
         public void CopyFilesToAnotherDatabase()
         {
             Database target = Gen.Connect();
@@ -97,12 +110,17 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
 
             db.CopyLogicalFileToDb("APP/CUSTBYNAME", target, "VIEWS", false, true);
             Assert.Empty(names(target, "VIEWS/CUSTBYNAME"));
+            target.DeleteFile("VIEWS/CUSTBYNAME");
             db.CopyLogicalFileToDb("APP/CUSTBYNAME", target, "VIEWS", true, true);
             Assert.Equal(4, names(target, "VIEWS/CUSTBYNAME").Count);
 
             db.CopyLogicalFileToDb("APP/CUSTBYNAME", db, "APP", false, true);
             db.CopyLogicalFileToDb("APP/CUSTBYNAME", db, "OTHER", false, true);
             Assert.Equal(new[] { 10m, 20m, 30m, 40m }, names(db, "OTHER/CUSTBYNAME"));
+            Database sameServer = Gen.Connect(db.Server);
+            db.CopyLogicalFileToDb("APP/CUSTBYNAME", sameServer, "MORE", true, true);
+            Assert.Equal(4, Gen.Count(db, "APP/CUSTOMER"));
+            Assert.Equal(4, names(sameServer, "MORE/CUSTBYNAME").Count);
             Assert.Throws<ArgumentException>(() => db.CopyLogicalFileToDb("APP/CUSTOMER", target, "VIEWS", false, false));
         }
     }

@@ -103,10 +103,15 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             file.SetRange("CUSTREC", file.Key("Lima"), file.Key("Oslo", null, true), false, false, 0);
             Assert.Equal(new[] { 10m }, readAll(file));
 
+            file.SeekRRN("CUSTREC", 3, (int)SeekMode.SetLL);
             CUSTDS ds = new CUSTDS();
             file.ReadEqualRRN("CUSTREC", 3, true, false, ds);
             Assert.Equal(20m, ds.CUSTNO);
-            file.ReadEqualRRN("CUSTREC", 9, true, false);
+            file.ReadEqualRRN("CUSTREC", 3, true, false);
+            Assert.True(file.IsEof);
+            file.ReadEqualRRN("CUSTREC", 3, true, true);
+            Assert.Equal(20m, file.CUSTNO);
+            file.ReadEqualRRN("CUSTREC", 3, true, true);
             Assert.True(file.IsEof);
 
             file.SetLL("CUSTREC", file.Key("Lima"), (int)SeekMode.SetLL);
@@ -186,6 +191,9 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             char err;
             file.Write("CUSTREC", IN, out err);
             Assert.Equal('1', err);
+            file.CUSTNO = 11;
+            file.Write("CUSTREC", IN);
+            Assert.Equal(0, file.StatusCode);
 
             Assert.Throws<DataGateException>(() => file.Update("CUSTREC", IN));
             Assert.Equal(1221, file.StatusCode);
@@ -236,8 +244,10 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         public void InputOnlyOpenRefusesChanges()
         {
             CUSTFILE file = open(AccessMode.ReadOnly);
+            file.ChainKey("CUSTREC", file.Key("Nowhere", 1), true);
             file.CUSTNO = 60; file.CITY = "Bern";
             Assert.Equal(dgErrorNumber.FileOpenedReadOnly, ((dgException)Assert.Throws<DataGateException>(() => file.Write("CUSTREC", IN)).InnerException).Error);
+            Assert.Equal(1299, file.StatusCode);
         }
 
         [Fact]

@@ -104,6 +104,8 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             add(file, 63);
             db.EndTpm();
             Assert.Equal(5, file.RecCount);
+            Assert.Throws<TransactionNotStartedException>(() => db.Commit(""));
+            Assert.Throws<TransactionNotStartedException>(() => db.Rollback());
         }
 
         [Fact]

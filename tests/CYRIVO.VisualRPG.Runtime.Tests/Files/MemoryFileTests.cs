@@ -130,6 +130,44 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Assert.Throws<FileNotOpenException>(() => sfl.ChainRRN("ORDLINE", 1, false));
         }
 
+        // A data structure laid out like the order line: LINE zoned(3,0), ITEM char(6).
+        private class ORDDS : IDS
+        {
+            public string Value = "";
+            public void Load(string source) { Value = source; }
+            public string Dump() { return Value; }
+            public void Clear() { }
+            public int Length { get { return 9; } }
+            public void ObjectToParm(As400Program program, int[] indices, int dim) { }
+            public void ParmToObject(As400Program program, int[] indices, int dim) { }
+        }
+
+        [Fact]
+        public void WriteDeleteByFileNameAndClear()
+        {
+            ORDSFL sfl = loaded();
+            sfl.ChainRRN("ORDLINE", 2, false);
+            sfl.LINE = 4; sfl.ITEM = "FOUR";
+            sfl.Write("ORDLINE");
+            sfl.Write("ORDLINE", (char[])null, new ORDDS { Value = "005FIVE  " });
+            DataTable data = sfl.GetFileData();
+            Assert.Equal(5, data.Rows.Count);
+            Assert.Equal(("ITEM2", "FOUR", "FIVE  "), (data.Rows[1]["ITEM"], data.Rows[3]["ITEM"], data.Rows[4]["ITEM"]));
+            sfl.SetRecordChanged("*FILE", 3, true);
+            Assert.Equal(4, sfl.ReadNextChanged("ORDLINE", 0));
+            Assert.Equal(0, sfl.ReadNextChanged("ORDLINE", 0));
+
+            sfl.DeleteByRRN("*FILE", 5);
+            Assert.Equal(4, data.Rows.Count);
+
+            sfl.ChainRRN("ORDLINE", 2, false);
+            sfl.ClearFileData();
+            sfl.LINE = 1; sfl.ITEM = "NEW1";
+            sfl.WriteSubfile("ORDLINE", 1);
+            sfl.SetRecordChanged("ORDLINE", 0, true);
+            Assert.Equal(1, sfl.ReadNextChanged("ORDLINE", 0));
+        }
+
         [Fact]
         public void WritingPastTheEndFillsRowsAndReplacingKeepsTheCount()
         {

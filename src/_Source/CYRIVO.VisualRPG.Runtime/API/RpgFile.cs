@@ -92,7 +92,7 @@ namespace CYRIVO.VisualRPG.Runtime {
 				}
 			}
 
-			return 1299;
+			return StatusCode = 1299;
 		}
 
 
@@ -498,6 +498,7 @@ namespace CYRIVO.VisualRPG.Runtime {
 			write(formatName, fmtName => {
 				if (fromDS is IDS2) loadRecord(fmtName, (fromDS as IDS2).DumpToBuffer(), true);
 				else loadRecord(fmtName, fromDS.Dump(), false);
+				dataSet.AddRow(fmtName);
 			});
 		}
 
@@ -505,6 +506,7 @@ namespace CYRIVO.VisualRPG.Runtime {
 			if (isStarFile(formatName)) formatName = dataSet.GetFormatTable(0).TableName;
 			dataSet.PrepareRow(formatName);
 			loadBuffer(formatName);
+			dataSet.ActiveRow.AcceptChanges();
 			RowAddedEvent?.Invoke(this, new RowAddedEventArgs(formatName));
 		}
 
