@@ -12,6 +12,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         {
             Assert.Equal("AB345", FixedString.MergeLeftString("AB", "12345"));
             Assert.Equal("123AB", FixedString.MergeRightString("AB", "12345"));
+            Assert.Equal("EFG", FixedString.MergeRightString("ABCDEFG", "123"));
             Assert.Equal("  abc", FixedString.AdjustLeftLength("abc", "12345"));
             Assert.Equal("ab", FixedString.AdjustRightLength("abc", 2));
             int length = 0;

@@ -39,6 +39,14 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             HelperFunctions.GetDateInCharArray(new SysDate(2024, 3, 5), julian, 0, null);
             Assert.Equal("24/065", new string(julian));
             Assert.Equal(new SysDate(2024, 3, 5), HelperFunctions.GetDate(julian, 0, null));
+
+            SysDate[] dates = { new SysDate(2024, 3, 5), new SysDate(2023, 12, 31) };
+            char[] julians = new char[12];
+            HelperFunctions.GetDateArrayInCharArray(dates, julians, 0, null);
+            Assert.Equal("24/06523/365", new string(julians));
+            SysDate[] back = new SysDate[2];
+            HelperFunctions.SetArrayDates(back, julians, 0, null);
+            Assert.Equal(dates, back);
         }
 
         [Fact]

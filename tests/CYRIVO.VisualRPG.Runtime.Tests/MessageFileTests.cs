@@ -58,6 +58,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Assert.Equal("Order &1 is closed", reader.GetMessageText("USR", 2));
             Assert.Equal("Reopen it" + Environment.NewLine + "first", reader.GetSecondMessageText("USR", 2));
             Assert.Equal("Second level for X", reader.GetSecondMessageText("USR", 1, new object[] { "X" }));
+            Assert.Equal("Second level for X", new MessageFileReader(path, true, false).GetSecondMessageText("USR", 1, new object[] { "X" }));
         }
 
         [Fact]

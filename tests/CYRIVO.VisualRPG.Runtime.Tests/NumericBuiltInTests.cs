@@ -47,6 +47,9 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Assert.Equal(ErrorType.None, et);
             Assert.Equal(12m, decimal.Parse(NumericString.getNumericString(ref et, "12.00", 5, 0, null, '.', ',', '/', "$"), CultureInfo.InvariantCulture));
             Assert.Equal(ErrorType.None, et);
+            Assert.Equal("12345.50", NumericString.getNumericString(ref et, "12,345.50", 7, 2, null, '.', ',', '/', "$"));
+            Assert.Equal("12.5", NumericString.getNumericString(ref et, "+$12.5", 3, 1, null, '.', ',', '/', "$"));
+            Assert.Equal(ErrorType.None, et);
         }
 
         [Fact]
@@ -60,6 +63,9 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Assert.Equal(ErrorType.InvalidSymbol, et);
             et = ErrorType.None;
             Assert.Equal("0", NumericString.getNumericString(ref et, "1.234", 5, 2, null, '.', ',', '/', "$"));
+            Assert.Equal(ErrorType.DecimalLength, et);
+            et = ErrorType.None;
+            Assert.Equal("0", NumericString.getNumericString(ref et, "1,234.567", 7, 2, null, '.', ',', '/', "$"));
             Assert.Equal(ErrorType.DecimalLength, et);
             et = ErrorType.None;
             Assert.Equal("0", NumericString.getNumericString(ref et, "123456", 5, 0, null, '.', ',', '/', "$"));

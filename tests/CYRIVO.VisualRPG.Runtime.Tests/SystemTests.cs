@@ -64,14 +64,15 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         [Fact]
         public void GlobalFlagsArePerThread()
         {
-            GlobalFlags.SetFlag("%eof", true);
+            GlobalFlags.SetFlag("%eof", false);
             GlobalFlags.GlobalFlag["%FOUND"] = false;
-            bool otherEof = true;
-            var thread = new Thread(() => { GlobalFlags.SetFlag("%eof", false); otherEof = GlobalFlags.GlobalFlag["%EOF"]; });
+            bool otherEof = false, neverSet = true;
+            var thread = new Thread(() => { neverSet = GlobalFlags.GlobalFlag["%equal"]; GlobalFlags.SetFlag("%EOF", true); otherEof = GlobalFlags.GlobalFlag["%eof"]; });
             thread.Start();
             thread.Join();
-            Assert.False(otherEof);
-            Assert.True(GlobalFlags.GlobalFlag["%EOF"]);
+            Assert.True(otherEof);
+            Assert.False(neverSet);
+            Assert.False(GlobalFlags.GlobalFlag["%EOF"]);
             Assert.False(GlobalFlags.GlobalFlag["%found"]);
         }
     }

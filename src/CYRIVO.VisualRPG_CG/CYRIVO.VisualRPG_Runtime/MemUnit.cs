@@ -292,7 +292,7 @@ namespace CYRIVO.VisualRPG.Runtime
         public static GlobalFlagProperty GlobalFlag = new GlobalFlagProperty();
         public static void SetFlag(string name, object status)
         {
-            Thread.SetData(Thread.GetNamedDataSlot(name), status);
+            Thread.SetData(Thread.GetNamedDataSlot(name.ToLowerInvariant()), status);
         }
     }
 
@@ -300,7 +300,7 @@ namespace CYRIVO.VisualRPG.Runtime
     {
         public bool this[string name] {
             get {
-                return (bool)Thread.GetData(Thread.GetNamedDataSlot((name.ToLowerInvariant())));
+                return (bool)(Thread.GetData(Thread.GetNamedDataSlot((name.ToLowerInvariant()))) ?? false);
             }
             set {
                 Thread.SetData(Thread.GetNamedDataSlot(name.ToLowerInvariant()), value);

@@ -946,9 +946,9 @@ namespace CYRIVO.VisualRPG.Runtime
             {
                 System.DateTime dateVal = GetDate(source, sourceIndex, formatString);
                 array.SetValue(dateVal, FixedString.GetIndices(array, i));
-                var separatorString = formatString.Split('\\');
+                var separatorString = (formatString ?? "").Split('\\');
                 var separatorCount = separatorString.Length - 1;
-                var len = formatString.Length - separatorCount;
+                var len = formatString == null ? 6 : formatString.Length - separatorCount; // null: Julian, as GetDate
                 sourceIndex += len;
             }
         }
@@ -957,9 +957,9 @@ namespace CYRIVO.VisualRPG.Runtime
             for (int i = 0; i < dateArray.Length; i++)
             {
                 GetDateInCharArray(Convert.ToDateTime(dateArray.GetValue(FixedString.GetIndices(dateArray, i))), target, targetIndex, formatString);
-                var separatorString = formatString.Split('\\');
+                var separatorString = (formatString ?? "").Split('\\');
                 var separatorCount = separatorString.Length - 1;
-                var len = formatString.Length - separatorCount;
+                var len = formatString == null ? 6 : formatString.Length - separatorCount; // null: Julian, as GetDate
                 targetIndex += len;
             }
         }

@@ -32,7 +32,7 @@ namespace CYRIVO.VisualRPG.Runtime {
         return sourceValue;
       }
       else if (targetValue.Length < sourceValue.Length) {
-        return sourceValue.Substring(0, targetValue.Length);
+        return sourceValue.Substring(sourceValue.Length - targetValue.Length);
       }
       else {
         int myLength;

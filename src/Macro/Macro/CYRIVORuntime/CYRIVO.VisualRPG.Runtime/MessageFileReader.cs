@@ -214,10 +214,18 @@ namespace CYRIVO.VisualRPG.Runtime
 				
 				recordList.Sort();
 			}
+			else
+			{
+				reader.BaseStream.Seek(indexLength, SeekOrigin.Current);
+			}
 
 			if (loadFirstLevelText)
 			{
 				firstLevelTextData = reader.ReadBytes((int)textLengthFirstLevel);
+			}
+			else
+			{
+				reader.BaseStream.Seek(textLengthFirstLevel, SeekOrigin.Current);
 			}
 
 			if (loadSecondLevelText)

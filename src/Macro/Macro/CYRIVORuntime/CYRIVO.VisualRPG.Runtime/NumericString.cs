@@ -167,7 +167,7 @@ namespace CYRIVO.VisualRPG.Runtime
 
 			//Number-Checking (Not-Base-Checking)
 
-			i = inputString.IndexOf(decimalPoint, 0, inputString.Length); 
+			i = negativeSign.IndexOf(decimalPoint, 0, negativeSign.Length); 
 
 			//should look for a decimal first
 			//then start truncating!
