@@ -28,6 +28,7 @@ namespace CYRIVO.DataGate.Client
         internal readonly IExchange5250 Exchange;
         internal string[] CurrentUserLibraries = new string[0];
         internal Transaction Transaction;
+        internal readonly List<FileAdapter> Reports = new List<FileAdapter>();
 
         public AdgConnection(SourceProfile sp) : this(sp, null) { }
 
@@ -53,6 +54,7 @@ namespace CYRIVO.DataGate.Client
         public void Close()
         {
             if (Transaction != null) Transaction.Dispose();
+            foreach (FileAdapter report in Reports.ToArray()) report.Close(); // finishes the reports opened on it
             State = AdgConnectionState.Closed;
         }
 

@@ -140,7 +140,7 @@ namespace CYRIVO.DataGate.Client
             if (index < 0)
             {
                 if (formats.Count > 0 && !formatName.Equals(file?.FormatName, StringComparison.OrdinalIgnoreCase))
-                    throw new dgException(dgErrorNumber.RecordFormatInUse, "Format " + formatName + " is not in file " + file.Path);
+                    throw new dgException(dgErrorNumber.RecordFormatInUse, "Format " + formatName + " is not in file " + (file?.Path ?? FileName));
                 formats.Add(formatName);
                 index = formats.Count - 1;
             }
@@ -605,11 +605,13 @@ namespace CYRIVO.DataGate.Client
             PrintFileOpenAttr attributes = OpenAttributes as PrintFileOpenAttr;
             reportPath = Report.PathOf(attributes, FileName);
             report = Report.Open(reportPath, attributes?.DevAttr);
+            Connection.Reports.Add(this);
             Status = AdapterStatus.File_Opened;
         }
 
         private void closeReport()
         {
+            Connection?.Reports.Remove(this);
             if (report != null) report.Close((AccessMode & AccessMode.PrintPreview) != 0);
             else if (reportPath != null) Report.CloseStale(reportPath);
             report = null;

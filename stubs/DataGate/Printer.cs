@@ -128,7 +128,7 @@ namespace CYRIVO.DataGate.Client
             foreach (DataColumn column in format.Columns)
             {
                 if (!int.TryParse(Convert.ToString(p.GetValue(column.ColumnName, "direction")), out int direction) || (direction & 4) == 0) continue;
-                string text = textOf(row[column], p.GetValue(column.ColumnName, "length"));
+                string text = textOf(row[column], p, column.ColumnName);
                 int at = int.TryParse(Convert.ToString(p.GetValue(column.ColumnName, "col")), out int col) && col > 0 ? col - 1 : next;
                 for (int i = 0; i < text.Length && at + i < width; i++)
                     if (text[i] != ' ' || at + i >= next) line[at + i] = text[i];
@@ -140,10 +140,17 @@ namespace CYRIVO.DataGate.Client
             else cursorY++;
         }
 
-        private static string textOf(object value, object length)
+        // An unedited numeric field prints its digits to its precision, the sign in the zone of the last digit.
+        private static string textOf(object value, PrintFormatProperties p, string field)
         {
             string s = value is DateTime d ? d.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) : Convert.ToString(value, CultureInfo.InvariantCulture) ?? "";
-            return int.TryParse(Convert.ToString(length), out int n) && n > s.Length ? s.PadRight(n) : s;
+            if (value is decimal || value is int || value is long)
+            {
+                int.TryParse(Convert.ToString(p.GetValue(field, "precision")), out int precision);
+                int.TryParse(Convert.ToString(p.GetValue(field, "scale")), out int scale);
+                s = CYRIVO.Runtime.DataConversions.DecimalToMemUnits(Convert.ToDecimal(value), precision - scale, scale);
+            }
+            return int.TryParse(Convert.ToString(p.GetValue(field, "length")), out int n) && n > s.Length ? s.PadRight(n) : s;
         }
 
         /// <summary>Ends the current page.</summary>

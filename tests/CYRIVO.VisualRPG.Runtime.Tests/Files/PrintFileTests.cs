@@ -87,9 +87,9 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             string[] first = pages[0].Split(Environment.NewLine);
             Assert.Equal("         CUSTOMERS", first[0]);
             Assert.Equal("", first[1]);
-            Assert.Equal("1      NAME1", first[2]);
-            Assert.Equal("8      NAME8", first[9]);
-            Assert.StartsWith("9      NAME9", pages[1]);
+            Assert.Equal("00001  NAME1", first[2]);
+            Assert.Equal("00008  NAME8", first[9]);
+            Assert.StartsWith("00009  NAME9", pages[1]);
         }
 
         [Fact]
@@ -107,6 +107,14 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Assert.Equal('0', err);
             report.Write("DETAIL", IN, out err);
             Assert.Equal('0', err);
+            Assert.Equal(dgErrorNumber.RecordFormatInUse, Assert.Throws<dgException>(() => report.Write("NOSUCH", IN)).Error);
+            Assert.Equal(2, infsr);
+            report.CUSTNO = -7;
+            report.Write("DETAIL", IN);
+            db.Close();
+            report.Close();
+            Assert.Equal(new[] { "00000", "0000" + (char)('7' + 0x10) }, File.ReadAllText(path + ".txt").Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries));
+            report.Open(Gen.Connect());
             report.Close();
         }
 
@@ -132,8 +140,8 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Assert.Equal(dgErrorNumber.SpoolFileAlreadyOpen, ((dgException)spool.InnerException).Error);
             Assert.False(second.IsOpen);
             string[] pages = File.ReadAllText(path + ".txt").Split('\f');
-            Assert.Equal("1      A", pages[0].TrimEnd());
-            Assert.Equal(new[] { "1                  A", "1      A" }, pages[1].TrimEnd().Split(Environment.NewLine));
+            Assert.Equal("00001  A", pages[0].TrimEnd());
+            Assert.Equal(new[] { "00001              A", "00001  A" }, pages[1].TrimEnd().Split(Environment.NewLine));
             second.Open(db);
             second.Close();
         }
