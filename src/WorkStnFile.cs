@@ -985,6 +985,7 @@ namespace CYRIVO.VisualRPG.Runtime {
       dr[StarDirFieldName] = StarDirectionOut;
 
       dataSet.InsertRow(formatName, rrn);
+      dr.AcceptChanges();
 
       writeDisplayFile();
     }

@@ -37,14 +37,17 @@ namespace CYRIVO.Monarch
         /// <summary>Queues a message for a program message queue ("*": the program's own).</summary>
         public void SendMessage(string programQueue, string text)
         {
+            programQueue = programQueue.TrimEnd();
             if (!queues.TryGetValue(programQueue, out List<string> queue)) queues[programQueue] = queue = new List<string>();
             queue.Add(text);
         }
 
+        // Queue names compare without trailing blanks (RPG holds them padded to the field's length).
         internal List<string> TakeMessages(string programQueue)
         {
-            if (!queues.TryGetValue(programQueue ?? "*", out List<string> queue)) return new List<string>();
-            queues.Remove(programQueue ?? "*");
+            programQueue = (programQueue ?? "*").TrimEnd();
+            if (!queues.TryGetValue(programQueue, out List<string> queue)) return new List<string>();
+            queues.Remove(programQueue);
             return queue;
         }
 
@@ -117,7 +120,18 @@ namespace CYRIVO.Monarch
 
         #region Formats on the screen
 
-        public string LastFormatName { get; set; }
+        private string lastFormatName;
+
+        /// <summary>Set as each format is written; each write of a subfile control format says anew whether its subfile is shown (SFLDSP).</summary>
+        public string LastFormatName
+        {
+            get { return lastFormatName; }
+            set
+            {
+                lastFormatName = value;
+                if (table(value)?.ExtendedProperties["sflctl"] is string subfile) displayedSubfiles.Remove(subfile);
+            }
+        }
 
         public bool IsActive(string formatName) { return active.Contains(formatName, StringComparer.OrdinalIgnoreCase); }
 
@@ -136,7 +150,6 @@ namespace CYRIVO.Monarch
         public void ClearSubfile(string subfileName)
         {
             table(subfileName).Clear();
-            displayedSubfiles.Remove(subfileName);
             currentRows[subfileName] = -1;
         }
 
@@ -232,20 +245,28 @@ namespace CYRIVO.Monarch
             FeedbackAID = aidOf(key);
 
             // The key as the formats on the screen declare it: CAnn returns no data, CFnn and others do; its response indicator.
-            bool returnsData = true;
+            bool returnsData = true, enabled = false;
             Dictionary<string, int> keyIndicator = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
             foreach (string format in active)
             {
                 foreach (Match m in Regex.Matches(table(format)?.ExtendedProperties["aidkeys"] as string ?? "", "[A-Za-z]+\\d*(\\([^)]*\\))?"))
                 {
                     if (!WorkStnFile.parseAidKeyString(m.Value, out string declared, out string indicator, out string text) || !sameKey(declared, key)) continue;
+                    enabled = true;
                     if (declared.StartsWith("CA")) returnsData = false;
                     int n = 0;
                     if (WorkStnFile.IsValidResponseIndicator(indicator, ref n)) keyIndicator[format] = n;
                 }
             }
 
-            List<DataRow> answered = new List<DataRow>();
+            if (!enabled && Regex.IsMatch(key, "^F\\d+$"))
+            {
+                provider.Output.WriteLine("Function key not allowed");
+                provider.Output.Flush();
+                Read();
+                return;
+            }
+
             foreach (string format in active.Where(f => !isSubfile(f) && table(f)?.Rows.Count > 0))
             {
                 DataRow row = table(format).Rows[0];

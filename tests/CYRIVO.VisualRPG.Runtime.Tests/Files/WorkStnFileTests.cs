@@ -17,6 +17,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         public string MSG = "";
         public string OPT = "";
         public string ITEM = "";
+        public string PGMQ = "";
 
         public CUSTDSP(bool share = false, Action infSR = null) : base("CUSTDSP", null, share, infSR) { }
 
@@ -42,7 +43,8 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             format(ds, "ORDCTL", ("sflctl", "ORDSFL"), ("sflclr", "90 | 89"), ("sfldsp", "91 & !90"), ("sfldspctl", "*TRUE"), ("sflinz", "88"), ("sflrna", "true"),
                    ("sflpag", "3"), ("sflsiz", "3"), ("aidkeys", "CA03(03) PAGEDOWN(25)"), ("responseinds", "03 25"));
             Gen.Column(format(ds, "MSGSFL", ("issubfile", "true"), ("sflnxtchg", "*FALSE")), "MSGTXT", typeof(string), "CHAR", 40, direction: "4");
-            format(ds, "MSGCTL", ("sflctl", "MSGSFL"), ("sflinz", "*TRUE"), ("sflpgmq", "*PGM"), ("sfldsp", "*TRUE"), ("sflclr", "*FALSE"), ("sfldspctl", "*FALSE"));
+            DataTable msgctl = format(ds, "MSGCTL", ("sflctl", "MSGSFL"), ("sflinz", "*TRUE"), ("sflpgmq", "PGMQ"), ("sfldsp", "*TRUE"), ("sflclr", "*FALSE"), ("sfldspctl", "*FALSE"));
+            Gen.Column(msgctl, "PGMQ", typeof(string), "CHAR", 10, direction: "4");
             format(ds, "HELPWIN", ("erase", "PROMPT, ORDCTL:80"));
             return ds;
         }
@@ -58,6 +60,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             {
                 case "PROMPT": r["CUSTNO"] = CUSTNO; r["MSG"] = MSG; break;
                 case "ORDSFL": r["OPT"] = OPT; r["ITEM"] = ITEM; break;
+                case "MSGCTL": r["PGMQ"] = PGMQ; break;
             }
         }
 
@@ -109,7 +112,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         [Fact]
         public void ExfmtWithInputFieldsAndFunctionKeys()
         {
-            CUSTDSP dsp = open("ENTER CUSTNO=42\nF3\nF5 CUSTNO=7\n");
+            CUSTDSP dsp = open("ENTER CUSTNO=42\nF3\nF7 CUSTNO=9\nF5 CUSTNO=7\n");
             dsp.MSG = "Customer?";
             dsp.ExFmt("PROMPT", IN);
             Assert.Contains("PROMPT: CUSTNO=0 MSG=Customer?", screen.ToString());
@@ -126,6 +129,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Assert.True(dsp.INKE);
             Assert.Equal(('0', '1'), (IN[3], IN[5]));
             Assert.Equal(7m, dsp.CUSTNO);
+            Assert.Contains("Function key not allowed", screen.ToString());
             dsp.Close();
             Assert.False(dsp.IsOpen);
         }
@@ -181,13 +185,19 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Assert.Equal("ITEM2", dsp.ITEM);
 
             dsp.ITEM = "NEW"; dsp.OPT = "";
-            dsp.Insert("ORDSFL", 1);
-            Assert.Equal("NEW", ((DataSet)dsp.DataSet).Tables["ORDSFL"].Rows[1]["ITEM"]);
-            dsp.DeleteByRRN("ORDSFL", 2);
+            dsp.Insert("ORDSFL", 2);
+            Assert.Equal("NEW", ((DataSet)dsp.DataSet).Tables["ORDSFL"].Rows[2]["ITEM"]);
+            Assert.Equal(0, dsp.ReadNextChanged("ORDSFL", 0, IN));
+            dsp.DeleteByRRN("ORDSFL", 3);
             Assert.True(dsp.IsFound);
             Assert.Equal(3, ((DataSet)dsp.DataSet).Tables["ORDSFL"].Rows.Count);
             dsp.DeleteByRRN("ORDSFL", 9);
             Assert.False(dsp.IsFound);
+
+            screen.GetStringBuilder().Clear();
+            set();
+            dsp.Write("ORDCTL", IN);
+            Assert.DoesNotContain("ORDSFL[", screen.ToString());
         }
 
         [Fact]
@@ -223,13 +233,14 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Assert.Equal(0, dsp.FeedbackSubfileRecords);
             Assert.Equal('1', IN[25]);
 
-            set(88);
+            set(88, 91);
             dsp.Write("ORDCTL", IN);
             Assert.Equal(3, ((DataSet)dsp.DataSet).Tables["ORDSFL"].Rows.Count);
             Assert.Equal(0, dsp.FeedbackSubfileRecords);
             set(95);
             dsp.ITEM = "NEXT";
             dsp.WriteSubfile("ORDSFL", 2, IN);
+            Assert.Contains("ORDSFL[2]: OPT= ITEM=NEXT", screen.ToString());
             Assert.Equal(2, dsp.ReadNextChanged("ORDSFL", 0, IN));
             Assert.Equal("NEXT", dsp.ITEM);
 
@@ -239,7 +250,8 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Assert.Throws<InvalidInputAttemptException>(() => dsp.Read("PROMPT", IN));
             Assert.Throws<InvalidInputAttemptException>(() => dsp.Read("ORDCTL", IN));
 
-            display.SendMessage("*", "Customer not found");
+            display.SendMessage("ORDPGM", "Customer not found");
+            dsp.PGMQ = "ORDPGM    ";
             dsp.Write("MSGCTL", IN);
             Assert.Equal(1, dsp.FeedbackSubfileRecords);
             Assert.Equal("Customer not found", ((DataSet)dsp.DataSet).Tables["MSGSFL"].Rows[0]["MSGTXT"]);
