@@ -3,7 +3,8 @@
 // text display: each Write shows the active formats on a TextWriter, each Read takes one answer line from a
 // TextReader (the console by default): an AID key (ENTER, F1-F24, PAGEUP/ROLLDOWN, PAGEDOWN/ROLLUP, HELP, PRINT,
 // CLEAR), then FIELD=value, FORMAT.FIELD=value, SUBFILE[rrn].FIELD=value ("quoted values" may hold blanks),
-// @row,col for the cursor and @FIELD for the cursor field.
+// @row,col for the cursor and @FIELD for the cursor field. An answer it cannot take is refused with its reason and
+// read again; the end of the input throws EndOfStreamException.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -14,6 +15,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using CYRIVO.DataGate.Client;
 using CYRIVO.VisualRPG.Runtime;
+using Action = System.Action;
 
 namespace CYRIVO.Monarch
 {
@@ -235,10 +237,29 @@ namespace CYRIVO.Monarch
 
         public void Read(char[] indicators) { Read(); }
 
-        /// <summary>Takes one answer line: the AID key, then the fields typed into the formats and subfile rows on the screen.</summary>
+        /// <summary>Takes one answer line: the AID key, then the fields typed into the formats and subfile rows on the screen.
+        /// An answer that cannot be taken is refused with its reason and the next line is read.</summary>
         public void Read()
         {
-            string answer = provider.Input.ReadLine() ?? "";
+            while (true)
+            {
+                string answer = provider.Input.ReadLine() ?? throw new EndOfStreamException("The display's input has ended");
+                try
+                {
+                    take(answer);
+                    return;
+                }
+                catch (Exception e) when (e is ArgumentException || e is FormatException || e is OverflowException || e is InvalidCastException)
+                {
+                    provider.Output.WriteLine(e.Message);
+                    provider.Output.Flush();
+                }
+            }
+        }
+
+        // Every token is checked before anything is taken, so a refused answer leaves the screen as it was.
+        private void take(string answer)
+        {
             List<string> tokens = Regex.Matches(answer, "(?:[^\\s\"]+|\"[^\"]*\")+").Cast<Match>().Select(m => m.Value).ToList();
             string key = tokens.Count > 0 && !tokens[0].Contains('=') && !tokens[0].StartsWith("@") ? tokens[0].ToUpper() : "ENTER";
             if (tokens.Count > 0 && tokens[0].ToUpper() == key) tokens.RemoveAt(0);
@@ -259,21 +280,9 @@ namespace CYRIVO.Monarch
                 }
             }
 
-            if (!enabled && Regex.IsMatch(key, "^F\\d+$"))
-            {
-                provider.Output.WriteLine("Function key not allowed");
-                provider.Output.Flush();
-                Read();
-                return;
-            }
+            if (!enabled && Regex.IsMatch(key, "^F\\d+$")) throw new ArgumentException("Function key not allowed");
 
-            foreach (string format in active.Where(f => !isSubfile(f) && table(f)?.Rows.Count > 0))
-            {
-                DataRow row = table(format).Rows[0];
-                row[WorkStnFile.StarDirFieldName] = returnsData ? WorkStnFile.StarDirectionIn : WorkStnFile.StarDirectionInAttn;
-                row[WorkStnFile.StarResponseIndFieldName] = responseIndicators(row, keyIndicator.TryGetValue(format, out int n) ? n : 0);
-            }
-
+            List<Action> typed = new List<Action>();
             foreach (string token in tokens)
             {
                 if (token.StartsWith("@"))
@@ -283,8 +292,16 @@ namespace CYRIVO.Monarch
                     else FeedbackField = token.Substring(1).ToUpper();
                     continue;
                 }
-                if (returnsData) assign(token, keyIndicator);
+                if (returnsData) typed.Add(assign(token, keyIndicator));
             }
+
+            foreach (string format in active.Where(f => !isSubfile(f) && table(f)?.Rows.Count > 0))
+            {
+                DataRow row = table(format).Rows[0];
+                row[WorkStnFile.StarDirFieldName] = returnsData ? WorkStnFile.StarDirectionIn : WorkStnFile.StarDirectionInAttn;
+                row[WorkStnFile.StarResponseIndFieldName] = responseIndicators(row, keyIndicator.TryGetValue(format, out int n) ? n : 0);
+            }
+            typed.ForEach(a => a());
         }
 
         private static bool sameKey(string declared, string key)
@@ -313,13 +330,14 @@ namespace CYRIVO.Monarch
             return new string(template);
         }
 
-        // FIELD=value, FORMAT.FIELD=value or SUBFILE[rrn].FIELD=value.
-        private void assign(string token, Dictionary<string, int> keyIndicator)
+        // FIELD=value, FORMAT.FIELD=value or SUBFILE[rrn].FIELD=value; checks the token and returns what takes it.
+        private Action assign(string token, Dictionary<string, int> keyIndicator)
         {
             Match m = Regex.Match(token, "^(?:(?<format>[^.\\[=]+)(?:\\[(?<rrn>\\d+)\\])?\\.)?(?<field>[^=]+)=(?<value>.*)$");
             if (!m.Success) throw new ArgumentException("Cannot read the answer '" + token + "'");
             string field = m.Groups["field"].Value, value = m.Groups["value"].Value.Trim('"');
             DataRow row;
+            Action inSubfile = () => { };
             if (m.Groups["rrn"].Success)
             {
                 string subfile = m.Groups["format"].Value;
@@ -329,8 +347,11 @@ namespace CYRIVO.Monarch
                     throw new ArgumentException("Subfile record " + subfile + "[" + rrn + "] is not on the screen");
                 row = s.Rows[rrn - 1];
                 string control = controlOf(subfile);
-                row[WorkStnFile.StarDirFieldName] = WorkStnFile.StarDirectionIn;
-                row[WorkStnFile.StarResponseIndFieldName] = responseIndicators(row, control != null && keyIndicator.TryGetValue(control, out int n) ? n : 0);
+                inSubfile = () =>
+                {
+                    row[WorkStnFile.StarDirFieldName] = WorkStnFile.StarDirectionIn;
+                    row[WorkStnFile.StarResponseIndFieldName] = responseIndicators(row, control != null && keyIndicator.TryGetValue(control, out int n) ? n : 0);
+                };
             }
             else
             {
@@ -340,8 +361,13 @@ namespace CYRIVO.Monarch
             }
             DataColumn column = row.Table.Columns[field];
             if ((direction(column) & 2) == 0) throw new ArgumentException("Field " + field + " is not an input field");
-            row[column] = column.DataType == typeof(string) ? value : Convert.ChangeType(value, column.DataType, CultureInfo.InvariantCulture);
-            if (row.RowState == DataRowState.Unchanged) row.SetModified();
+            object converted = column.DataType == typeof(string) ? value : Convert.ChangeType(value, column.DataType, CultureInfo.InvariantCulture);
+            return () =>
+            {
+                inSubfile();
+                row[column] = converted;
+                if (row.RowState == DataRowState.Unchanged) row.SetModified();
+            };
         }
     }
 }

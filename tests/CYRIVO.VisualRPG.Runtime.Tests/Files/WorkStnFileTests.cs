@@ -112,7 +112,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         [Fact]
         public void ExfmtWithInputFieldsAndFunctionKeys()
         {
-            CUSTDSP dsp = open("ENTER CUSTNO=42\nF3\nF7 CUSTNO=9\nF5 CUSTNO=7\n");
+            CUSTDSP dsp = open("ENTER CUSTNO=42\nF3\nF7 CUSTNO=9\nF5 CUSTNO=7\nF5 CUSTNO=3 Silva\nF99\nCUSTNO=x\nMSG=Hi\nENTER CUSTNO=8\n");
             dsp.MSG = "Customer?";
             dsp.ExFmt("PROMPT", IN);
             Assert.Contains("PROMPT: CUSTNO=0 MSG=Customer?", screen.ToString());
@@ -130,6 +130,13 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Assert.Equal(('0', '1'), (IN[3], IN[5]));
             Assert.Equal(7m, dsp.CUSTNO);
             Assert.Contains("Function key not allowed", screen.ToString());
+
+            // Refused answers leave the screen as it was and are read again; the end of the input ends the EXFMT.
+            dsp.ExFmt("PROMPT", IN);
+            Assert.Equal(('0', 8m), (IN[5], dsp.CUSTNO));
+            foreach (string reason in new[] { "Cannot read the answer 'Silva'", "Unknown AID key F99", "No input field MSG on the screen" })
+                Assert.Contains(reason, screen.ToString());
+            Assert.Throws<EndOfStreamException>(() => dsp.ExFmt("PROMPT", IN));
             dsp.Close();
             Assert.False(dsp.IsOpen);
         }
