@@ -972,12 +972,12 @@ namespace CYRIVO.VisualRPG.Runtime {
         throw exc;
       }
 
+      formatName = formatName.ToUpper();
       if (!this.isSubfile(formatName)) {
         AvrException exc = LastException = new InvalidOperationException("WRITE AT()", this.DclFileName);
         throw exc;
       }
 
-      formatName = formatName.ToUpper();
       this.lastFormatName = formatName;
 
       DataRow dr = dataSet.PrepareRow(formatName);
@@ -1003,6 +1003,7 @@ namespace CYRIVO.VisualRPG.Runtime {
       GlobalFlags.SetFlag("%eof", false);
       IsEof = false;
 
+      formatName = formatName.ToUpper();
       SubfileActions fmtActions = this.getFormatActions(formatName) as SubfileActions;
       SubfileControlActions ctlActions = this.getControlActionsForSubfile(formatName);
       if (fmtActions == null || ctlActions == null) {
@@ -1012,7 +1013,6 @@ namespace CYRIVO.VisualRPG.Runtime {
 
       DataTable tbl = ((DataSet)dataSet).Tables[formatName];
 
-      formatName = formatName.ToUpper();
       this.lastFormatName = formatName;
 
       if (rrn < 1) {
@@ -1197,7 +1197,7 @@ namespace CYRIVO.VisualRPG.Runtime {
 
       // populate the new row
       DataRow dr = dataSet.PrepareRow(formatName);
-      populateBuffer(formatName);
+      loadBuffer(formatName);
       dr[StarDirFieldName] = StarDirectionOut;
       dr[StarOptionIndFieldName] = new string(optionIndicators);
       dr[StarResponseIndFieldName] = formatActions.ResponseIndTemplate;

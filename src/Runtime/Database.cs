@@ -456,10 +456,9 @@ namespace CYRIVO.VisualRPG.Runtime
             {
                 transaction = connection.BeginAutoTransaction((TransactionLevel)level, text, extraParms);
             }
-            catch (dgException x)
+            catch (dgException)
             {
-                initialException = x;
-                throw initialException;
+                throw;
             }
         }
 
@@ -650,7 +649,7 @@ namespace CYRIVO.VisualRPG.Runtime
                 {
                     #region Validate if base file exists on the "To" computer, if so honor the CopyParameter
 
-                    IFileObject toLogicalFileObject = AdgFactory.NewFile(toDb.Connection, baseObjectName);
+                    using IFileObject toLogicalFileObject = AdgFactory.NewFile(toDb.Connection, baseObjectName);
                     if (toLogicalFileObject != null)
                     {
                         try

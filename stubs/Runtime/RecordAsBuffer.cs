@@ -158,7 +158,8 @@ namespace CYRIVO.Runtime
                 case DataTypes.INT64:
                     int precision = property(column, "precision");
                     field = take(ref buffer, precision <= 4 ? 2 : (precision <= 9 ? 4 : 8));
-                    return number(field) * DataConversions.InversePowersOfTen[property(column, "scale")];
+                    long unscaled = field.Length == 2 ? (short)number(field) : field.Length == 4 ? (int)number(field) : number(field);
+                    return unscaled * DataConversions.InversePowersOfTen[property(column, "scale")];
                 case DataTypes.DATE:
                 case DataTypes.TIME:
                 case DataTypes.TIMESTAMP:

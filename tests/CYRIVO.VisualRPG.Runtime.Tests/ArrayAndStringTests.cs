@@ -27,6 +27,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             char[] target = new char[6];
             FixedString.GetArrayChars(elements, target, 0, 2);
             Assert.Equal("aabbcc", new string(target));
+            Assert.Equal("XY", FixedString.SetChars("ABCDE", "XY".ToCharArray(), 0, 2));
 
             Assert.Equal(new[] { 1, 1 }, FixedString.GetIndices(new int[2, 3], 4));
             Assert.Equal(new[] { 1, 0, 1 }, FixedString.GetIndices(new int[2, 2, 2], 5));

@@ -75,6 +75,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Assert.Equal(-34m, FixedDecimal.FixateI4(2, 0, -1234, false));
             Assert.Throws<OverflowException>(() => FixedDecimal.FixateDecimal(4, 1, 1234.56m, true));
             Assert.Throws<OverflowException>(() => FixedDecimal.Trim(1234m, 3, 0, FixedDecimal.vxAdjust.vxAD_Truncate, true));
+            Assert.Throws<OverflowException>(() => FixedDecimal.Trim(-1234m, 3, 0, FixedDecimal.vxAdjust.vxAD_Truncate, true));
         }
     }
 }

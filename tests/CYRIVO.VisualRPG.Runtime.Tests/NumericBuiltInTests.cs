@@ -50,6 +50,8 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Assert.Equal("12345.50", NumericString.getNumericString(ref et, "12,345.50", 7, 2, null, '.', ',', '/', "$"));
             Assert.Equal("12.5", NumericString.getNumericString(ref et, "+$12.5", 3, 1, null, '.', ',', '/', "$"));
             Assert.Equal(ErrorType.None, et);
+            Assert.Equal("-12.50", NumericString.getNumericString(ref et, "12.50CR", 5, 2, "", '.', ',', '/', "$"));
+            Assert.Equal(ErrorType.None, et);
         }
 
         [Fact]
@@ -69,6 +71,9 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Assert.Equal(ErrorType.DecimalLength, et);
             et = ErrorType.None;
             Assert.Equal("0", NumericString.getNumericString(ref et, "123456", 5, 0, null, '.', ',', '/', "$"));
+            Assert.Equal(ErrorType.InvalidLength, et);
+            et = ErrorType.None;
+            Assert.Equal("0", NumericString.getNumericString(ref et, "123.000", 4, 2, null, '.', ',', '/', "$"));
             Assert.Equal(ErrorType.InvalidLength, et);
             et = ErrorType.None;
             Assert.Equal("0", NumericString.getNumericString(ref et, "000", 5, 0, null, '.', ',', '/', "$"));

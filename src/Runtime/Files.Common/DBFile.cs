@@ -173,10 +173,9 @@ namespace CYRIVO.QSys.Runtime
 
       convertShareType(ShareType);
 
-      if (fileAdapter != null)
+      if (fileAdapter != null && shareOpenDataPath)
       {
-        if (shareOpenDataPath)
-          validateSharedFile(accessMode, isCacheWrite, isCommit, serverCursor);
+        validateSharedFile(accessMode, isCacheWrite, isCommit, serverCursor);
         return;
       }
 
@@ -1010,7 +1009,14 @@ namespace CYRIVO.QSys.Runtime
       int fullKeyPartCount = fullKeyTable.KeyPartCount;
 
       if (keyPartCount >= fullKeyPartCount)
-        return; // cannot be a match, because 'incompleteKeyBuffer' is longer than a given key.
+      {
+        // cannot be a match, because 'incompleteKeyBuffer' is longer than a given key.
+        if (!noLock)
+          Unlock();
+        GlobalFlags.SetFlag("%eof", true);
+        IsEof = true;
+        return;
+      }
 
       var rpgKeyColumn = fullKeyTable.DataTable.Columns[keyPartCount]; // DataColumn (DS), not AvrDataColumn (IDS) because this is against dataSet
       var drSet = dataSet.ActiveRow;

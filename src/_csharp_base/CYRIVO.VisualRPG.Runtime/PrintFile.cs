@@ -822,7 +822,7 @@ namespace CYRIVO.VisualRPG.Runtime
             this.file.AccessMode |= AccessMode.PrintOnly;
 
             // Set the share types only if the shareType is other than the default (File semantics)
-            if (this.dbShareType != FileShareType.File) { this.file.OpenAttributes.ShareTypes = (ShareTypes)this.dbShareType; }
+            if (this.dbShareType != FileShareType.File) { this.openAttr.ShareTypes = (ShareTypes)this.dbShareType; }
 
             this.file.OpenAttributes = this.openAttr;
             if (this.manuscriptPath != null) { this.file.MemberName = this.manuscriptPath; }
@@ -854,7 +854,7 @@ namespace CYRIVO.VisualRPG.Runtime
             {
                 if (e.Error != ErrorException.SpoolFileAlreadyOpen && e.Error != ErrorException.SpoolFileNotClosed)
                 {
-                    this.file = null;
+                    this.file = new FileAdapter { AccessMode = this.file.AccessMode };
                 }
                 else
                 {

@@ -121,6 +121,9 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Assert.Equal(40m, file.CUSTNO);
             file.ReadEqualIncompleteKey("CUSTREC", none, "Li", true, false);
             Assert.True(file.IsEof);
+            file.SetLL("CUSTREC", file.Key("Rome", 20), (int)SeekMode.SetLL);
+            file.ReadEqualIncompleteKey("CUSTREC", file.Key("Rome", 20), "1", true, false);
+            Assert.True(file.IsEof);
 
             file.SeekRRN("CUSTREC", 2, (int)SeekMode.SetLL);
             Assert.True(file.IsEqual);

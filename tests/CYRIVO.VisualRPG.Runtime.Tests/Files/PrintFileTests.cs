@@ -15,7 +15,10 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         public decimal CUSTNO;
         public string NAME = "";
 
-        public CUSTRPT(Action infSR = null) : base("CUSTRPT", "QSYSPRT", FileShareType.File, false, infSR) { }
+        public CUSTRPT(Action infSR = null, FileShareType shareType = FileShareType.File) : base("CUSTRPT", "QSYSPRT", shareType, false, infSR) { }
+
+        // The share types the open hands the printer.
+        public ShareTypes OpenShareTypes { get { return file.OpenAttributes.ShareTypes; } }
 
         protected override AdgDataSet allocateBuffer()
         {
@@ -149,8 +152,9 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         [Fact]
         public void PreviewKeepsTheReportForViewingUntilTheSpoolerCleansUp()
         {
-            CUSTRPT report = new CUSTRPT() { PrintToFileName = path, Preview = AccessMode.PrintPreview };
+            CUSTRPT report = new CUSTRPT(shareType: FileShareType.ShareRead) { PrintToFileName = path, Preview = AccessMode.PrintPreview };
             report.Open(db);
+            Assert.Equal(ShareTypes.ShareRead, report.OpenShareTypes);
             report.Write("DETAIL", IN);
             report.Close();
             Assert.True(File.Exists(path + ".txt"));

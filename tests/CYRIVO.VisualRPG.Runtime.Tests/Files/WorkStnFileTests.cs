@@ -24,8 +24,8 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         private static DataTable format(AdgDataSet ds, string name, params (string, object)[] keywords)
         {
             DataTable t = ds.Tables.Add(name);
-            t.Columns.Add(StarDirFieldName, typeof(string));
-            t.Columns.Add(StarOptionIndFieldName, typeof(string));
+            t.Columns.Add(StarDirFieldName, typeof(string)).ExtendedProperties["direction"] = "2";
+            t.Columns.Add(StarOptionIndFieldName, typeof(string)).ExtendedProperties["direction"] = "2";
             t.ExtendedProperties["erase"] = "*NONE";
             foreach (var (keyword, value) in keywords) t.ExtendedProperties[keyword] = value;
             return t;
@@ -45,7 +45,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Gen.Column(format(ds, "MSGSFL", ("issubfile", "true"), ("sflnxtchg", "*FALSE")), "MSGTXT", typeof(string), "CHAR", 40, direction: "4");
             DataTable msgctl = format(ds, "MSGCTL", ("sflctl", "MSGSFL"), ("sflinz", "*TRUE"), ("sflpgmq", "PGMQ"), ("sfldsp", "*TRUE"), ("sflclr", "*FALSE"), ("sfldspctl", "*FALSE"));
             Gen.Column(msgctl, "PGMQ", typeof(string), "CHAR", 10, direction: "4");
-            format(ds, "HELPWIN", ("erase", "PROMPT, ORDCTL:80"));
+            Gen.Column(format(ds, "HELPWIN", ("erase", "PROMPT, ORDCTL:80")), "LINES", typeof(decimal), "INT64", 4, 4, 0, "4");
             return ds;
         }
 
@@ -153,6 +153,24 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             dsp.Write("PROMPT", IN);
             dsp.Read("*FILE", IN);
             Assert.Equal(("PROMPT", 6m), (dsp.FormatName, dsp.CUSTNO));
+
+            // A WRITE from a data structure in the server's buffer layout (a binary field of 4 digits) shows its values.
+            dsp.Write("HELPWIN", IN, new BUFDS { Buffer = "\xFF\xFE" });
+            Assert.Contains("HELPWIN: LINES=-2", screen.ToString());
+        }
+
+        private class BUFDS : IDS2
+        {
+            public string Buffer = "";
+            public void LoadFromBuffer(string source) { Buffer = source; }
+            public string DumpToBuffer() { return Buffer; }
+            public int BufferLength { get { return Buffer.Length; } }
+            public void Load(string source) { Buffer = source; }
+            public string Dump() { return Buffer; }
+            public void Clear() { }
+            public int Length { get { return Buffer.Length; } }
+            public void ObjectToParm(As400Program program, int[] indices, int dim) { }
+            public void ParmToObject(As400Program program, int[] indices, int dim) { }
         }
 
         private CUSTDSP loadedSubfile(string answers)
@@ -192,7 +210,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Assert.Equal("ITEM2", dsp.ITEM);
 
             dsp.ITEM = "NEW"; dsp.OPT = "";
-            dsp.Insert("ORDSFL", 2);
+            dsp.Insert("ordsfl", 2); // a format name in any case
             Assert.Equal("NEW", ((DataSet)dsp.DataSet).Tables["ORDSFL"].Rows[2]["ITEM"]);
             Assert.Equal(0, dsp.ReadNextChanged("ORDSFL", 0, IN));
             dsp.DeleteByRRN("ORDSFL", 3);
@@ -228,6 +246,11 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             CUSTDSP other = open("", () => infsr++);
             Assert.Throws<FileAlreadyOpenException>(() => other.Open());
             Assert.Equal(1, infsr);
+            other.Close();
+            Assert.Throws<FileNotOpenException>(() => other.WriteSubfile("ORDSFL", 1));
+            Assert.Equal(2, infsr);
+            other.WriteSubfile("ORDSFL", 1, out err);
+            Assert.Equal(('1', 2), (err, infsr));
         }
 
         [Fact]
@@ -246,7 +269,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
             Assert.Equal(0, dsp.FeedbackSubfileRecords);
             set(95);
             dsp.ITEM = "NEXT";
-            dsp.WriteSubfile("ORDSFL", 2, IN);
+            dsp.WriteSubfile("ordsfl", 2, IN);
             Assert.Contains("ORDSFL[2]: OPT= ITEM=NEXT", screen.ToString());
             Assert.Equal(2, dsp.ReadNextChanged("ORDSFL", 0, IN));
             Assert.Equal("NEXT", dsp.ITEM);

@@ -219,6 +219,11 @@ namespace CYRIVO.VisualRPG.Runtime
                 returnCode = e.NativeErrorCode;
                 throw;
             }
+            finally
+            {
+                if (process != null)
+                    process.Dispose();
+            }
         }
 
         /// <summary>

@@ -244,6 +244,8 @@ namespace CYRIVO.VisualRPG.Runtime {
 			buffer = buffer.Remove(0, numBytes); // Advance
 
 			long intVal = convertStringToIntBytes(intBytes);
+			if (numBytes == 2) intVal = (short)intVal;
+			else if (numBytes == 4) intVal = (int)intVal;
 			return (decimal)intVal;
 		}
 
@@ -545,7 +547,7 @@ namespace CYRIVO.VisualRPG.Runtime {
 
 		protected void writeSubfile(string formatName, int rrn) {
 			char[] optionIndicators = null;
-			WriteSubfile(formatName, rrn, optionIndicators);
+			writeSubfile(formatName, rrn, optionIndicators);
 		}
 
 		protected void writeSubfile(string formatName, int rrn, IDS indDS) {

@@ -75,7 +75,7 @@ namespace CYRIVO.VisualRPG.Runtime {
     private static decimal trim(decimal newValue, int integralCount, int decimalCount, bool halfAdjusted, bool checkOverflow) {
       decimal temp = newValue;
 
-      if (checkOverflow && (temp / powersOfTen[integralCount]) >= 1) throw new System.OverflowException();
+      if (checkOverflow && (Math.Abs(temp) / powersOfTen[integralCount]) >= 1) throw new System.OverflowException();
 
       if (halfAdjusted) {
         if (temp >= 0) temp = temp + shiftedHalf[decimalCount];

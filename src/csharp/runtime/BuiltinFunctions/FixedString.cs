@@ -105,7 +105,7 @@ namespace CYRIVO.VisualRPG.Runtime {
 
     public static string SetChars(string destination, char[] source, int sourceIndex, int sourceLength) {
       int ceiling = destination.Length;
-      if (sourceLength > ceiling) {
+      if (sourceLength < ceiling) {
         ceiling = sourceLength;
       }
       return new string(source, sourceIndex, ceiling);

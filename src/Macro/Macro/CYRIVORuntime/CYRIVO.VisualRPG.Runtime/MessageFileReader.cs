@@ -105,6 +105,8 @@ namespace CYRIVO.VisualRPG.Runtime
 		
 		private string GetString(byte[] data, ulong offset, ushort length)
 		{
+			if (data == null) return "Message Text Not Retrieved";
+
 			StringBuilder builder = new StringBuilder(length+1);
 			for (ulong i = offset; i < offset + length; ++i)
 			{
@@ -117,6 +119,8 @@ namespace CYRIVO.VisualRPG.Runtime
 		
 		private MessageFileRecord FindRecord(string prefix, int id)
 		{
+			if (recordList == null) return null;
+
 			int first = 0;
 			int last  = (int)recordCount - 1;
 
@@ -154,19 +158,17 @@ namespace CYRIVO.VisualRPG.Runtime
 					if (c == '&') // escape &
 					{
 						text = text.Remove(x, 1);
-						++x;
 					}
 					else if (c == 'n' || c == 'N') // escape newline
 					{
 						text = text.Remove(x, 2);
 						text = text.Insert(x, Environment.NewLine);
-						++x;
+						x += Environment.NewLine.Length - 1;
 					}
 					else if (c == 't' || c == 'T') // escape tab
 					{
 						text = text.Remove(x, 2);
 						text = text.Insert(x, "\t");
-						++x;
 					}
 					else
 					{
@@ -177,7 +179,7 @@ namespace CYRIVO.VisualRPG.Runtime
 							text = text.Remove(x, 2);
 							string replacementValue = replacementValues[index].ToString();
 							text = text.Insert(x, replacementValue);
-							x += replacementValue.Length;
+							x += replacementValue.Length - 1;
 						}
 					}
 				}
@@ -190,7 +192,7 @@ namespace CYRIVO.VisualRPG.Runtime
 		{
 			recordList = null;
 			
-			FileStream instream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
+			using FileStream instream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
 			reader = new BinaryReader(instream);
 			
 			ushort version = reader.ReadUInt16();

@@ -84,7 +84,7 @@ namespace CYRIVO.VisualRPG.Runtime
 				if (i != -1)
 				{
 					negativeSign = "-";
-					inputString.Remove(i,2);
+					inputString = inputString.Remove(i,2);
 					//if hit - sign or CR sign the we assume its negative (SR0002)
 				}
 			}
@@ -145,8 +145,8 @@ namespace CYRIVO.VisualRPG.Runtime
 				}
 
 				if (c != thousandsSeparator && c != dateSeperator
-					&& (validNonDigits != null) && (!stringHasChar(validNonDigits, c))
-					&& (currencySymbol != null) && (!stringHasChar(currencySymbol, c)))
+					&& ((validNonDigits == null) || (!stringHasChar(validNonDigits, c)))
+					&& ((currencySymbol == null) || (!stringHasChar(currencySymbol, c))))
 				{
 					et = ErrorType.InvalidSymbol;
 					return "0";
@@ -194,7 +194,7 @@ namespace CYRIVO.VisualRPG.Runtime
 					}
 
 					negativeSign = negativeSign.Remove(i + decimals + 1, negativeSign.Length - (i+decimals+1));
-					return negativeSign;
+					amountAfterDecimal = decimals;
 				}
 
 					//number of length = length+decimals+1(decimal)+1(-)
