@@ -1,5 +1,0 @@
-using CYRIVO.DataGate.Client;
-
-namespace CYRIVO.VisualRPG.Runtime
-{
-}

@@ -1,6 +1,0 @@
-using CYRIVO.DataGate.Common;
-using CYRIVO.DataGate.Client;
-
-namespace CYRIVO.VisualRPG.Runtime
-{
-}
