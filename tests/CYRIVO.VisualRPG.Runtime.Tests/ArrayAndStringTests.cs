@@ -4,7 +4,7 @@ using Xunit;
 
 namespace CYRIVO.VisualRPG.Runtime.Tests
 {
-    // Job 5: fixed-length strings; job 6: LOOKUP, MOVEA, SORTA; job 7: bits and result indicators.
+    // Fixed-length strings; LOOKUP, MOVEA, SORTA; bits and result indicators.
     public class ArrayAndStringTests
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace CYRIVO.VisualRPG.Runtime.Tests
 {
-    // Job 3: zoned, packed and binary storage formats; job 4: fixed-point arithmetic.
+    // Zoned, packed and binary storage formats; fixed-point arithmetic.
     public class ConversionTests
     {
         [Fact]

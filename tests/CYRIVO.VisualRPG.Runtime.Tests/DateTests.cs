@@ -6,7 +6,7 @@ using SysDate = System.DateTime;
 
 namespace CYRIVO.VisualRPG.Runtime.Tests
 {
-    // Job 8: ADDDUR/SUBDUR/%DIFF, Julian dates, timestamp parts, *DATE/UDATE.
+    // ADDDUR/SUBDUR/%DIFF, Julian dates, timestamp parts, *DATE/UDATE.
     public class DateTests
     {
         [Fact]

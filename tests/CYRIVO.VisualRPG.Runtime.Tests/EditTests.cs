@@ -4,7 +4,7 @@ using Xunit;
 
 namespace CYRIVO.VisualRPG.Runtime.Tests
 {
-    // Job 9: edit codes and edit words.
+    // Edit codes and edit words.
     public class EditTests
     {
         [Fact]

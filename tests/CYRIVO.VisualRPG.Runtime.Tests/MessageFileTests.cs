@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CYRIVO.VisualRPG.Runtime.Tests
 {
-    // Job 11: message file texts, first and second level, with replacement values.
+    // Message file texts, first and second level, with replacement values.
     public class MessageFileTests : IDisposable
     {
         private readonly string path = Path.GetTempFileName();

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CYRIVO.VisualRPG.Runtime.Tests
 {
-    // Job 2: %DEC, %INT/%UNS and float to string; job 10: typed numeric input.
+    // %DEC, %INT/%UNS and float to string; typed numeric input.
     public class NumericBuiltInTests
     {
         public NumericBuiltInTests()

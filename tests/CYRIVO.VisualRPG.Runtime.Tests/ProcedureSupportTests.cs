@@ -18,7 +18,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         }
     }
 
-    // Job 12: dynamic calls.
+    // Dynamic calls.
     public class ProcedureSupportTests
     {
         public delegate string FullCall(string customer, ProcedureSupport.Optional<decimal> quantity);

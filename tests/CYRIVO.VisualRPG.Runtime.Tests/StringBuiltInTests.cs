@@ -4,7 +4,7 @@ using Xunit;
 
 namespace CYRIVO.VisualRPG.Runtime.Tests
 {
-    // Job 1: string built-ins.
+    // String built-ins.
     public class StringBuiltInTests
     {
         [Fact]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace CYRIVO.VisualRPG.Runtime.Tests
 {
-    // Job 13: operating-system commands and pictures; job 14: global flags per thread.
+    // Operating-system commands and pictures; global flags per thread.
     public class SystemTests
     {
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CYRIVO.VisualRPG.Runtime.Tests
 {
-    // Jobs 17 (database administration) and 18 (copying files and logical files).
+    // Database administration; copying files and logical files.
     public class AdministrationTests
     {
         private readonly Database db = Gen.Connect();

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CYRIVO.VisualRPG.Runtime.Tests
 {
-    // Jobs 15 and 20-23: connect and close; database files.
+    // Connect and close; database files.
     public class DBFileTests
     {
         private readonly Database db = Gen.Connect();

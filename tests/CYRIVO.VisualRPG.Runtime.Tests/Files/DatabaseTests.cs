@@ -8,7 +8,7 @@ using Xunit;
 
 namespace CYRIVO.VisualRPG.Runtime.Tests
 {
-    // Jobs 15 (names and settings), 16 (commitment control) and 19 (interactive connection).
+    // Database names and settings, commitment control and the interactive connection.
     public class DatabaseTests
     {
         private static string unique(string prefix) { return prefix + Guid.NewGuid().ToString("N"); }

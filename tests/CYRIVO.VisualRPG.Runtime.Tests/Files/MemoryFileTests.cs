@@ -64,7 +64,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         protected override void chainRRN(string formatName, int rrn, bool noLock, IDS intoDs) { throw new NotSupportedException(); }
     }
 
-    // Job 24: the primary file of the cycle; job 25: in-memory files and subfiles.
+    // The primary file of the cycle; in-memory files and subfiles.
     public class MemoryFileTests
     {
         [Fact]

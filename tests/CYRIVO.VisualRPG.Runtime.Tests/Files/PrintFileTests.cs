@@ -46,7 +46,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         protected override void populateFields() { }
     }
 
-    // Job 26: printer files.
+    // Printer files.
     public class PrintFileTests : IDisposable
     {
         private readonly Database db = Gen.Connect();

@@ -75,7 +75,7 @@ namespace CYRIVO.VisualRPG.Runtime.Tests
         }
     }
 
-    // Job 27: display files on the display host stand-in.
+    // Display files on the display host stand-in.
     public class WorkStnFileTests
     {
         private readonly TextDisplayProvider display;
