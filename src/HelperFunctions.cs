@@ -535,7 +535,7 @@ namespace CYRIVO.VisualRPG.Runtime
 
             var sourceIndex = 0;
             var iTarget = 0;
-            bool lastStringt = false;
+            bool lastString = false;
             for (iTarget = targetStartAt; iTarget < target.Length; iTarget++)
             {
                 string tar = target.GetValue(FixedString.GetIndices(target, iTarget)).ToString();
@@ -552,7 +552,7 @@ namespace CYRIVO.VisualRPG.Runtime
                     // If not take up all the remaining strings
                     // and have set lastString flag as this is the last string we are going to copy
                     ss = source.Substring(sourceIndex, source.Length - sourceIndex);
-                    lastStringt = true;
+                    lastString = true;
                 }
 
                 sourceIndex += tar.Length;
@@ -573,7 +573,7 @@ namespace CYRIVO.VisualRPG.Runtime
                 else
                     target.SetValue(ss[0], FixedString.GetIndices(target, iTarget));
 
-                if (lastStringt == true)
+                if (lastString == true)
                 {
                     // if we just did the last elem to be set then we have to 
                     // exit 
@@ -1368,7 +1368,7 @@ namespace CYRIVO.VisualRPG.Runtime
         {
             if (cElements == 0)
             {
-                cElements = (int)array.Length;
+                cElements = array.Length;
             }
             int iFound;
             LookupStatus resultStatus;

@@ -114,11 +114,11 @@ namespace CYRIVO.VisualRPG.Runtime
 				if (validNonDigitsLength > 0)
 				{
 					//can't have 0$0 or 0 $0 in an invariant
-					char vah = validNonDigitsArray[(validNonDigitsLength -1)];
+					char validNonDigit = validNonDigitsArray[(validNonDigitsLength -1)];
 
 					validNonDigitsLength--;
 
-					if (c == vah && c != '0' && (c != decimalPoint || decimalDone))
+					if (c == validNonDigit && c != '0' && (c != decimalPoint || decimalDone))
 					{
 						continue;
 					}

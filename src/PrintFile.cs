@@ -160,7 +160,7 @@ namespace CYRIVO.VisualRPG.Runtime
         }
 
         /// <summary>
-        /// Gets the Cursory line, if the file is open, after last update.
+        /// Gets the current line, if the file is open, after last update.
         /// </summary>
         public int CursorY
         {
