@@ -23,8 +23,7 @@
       else {
         year = (formatDate.Year % 100) + 1900;
       }
-      System.DateTime masterDate = new System.DateTime(year, formatDate.Month, formatDate.Day, formatDate.Hour, formatDate.Minute, formatDate.Second, formatDate.Millisecond);
-      return masterDate;
+      return new System.DateTime(year, formatDate.Month, formatDate.Day, formatDate.Hour, formatDate.Minute, formatDate.Second, formatDate.Millisecond);
     }
 
     public static String ConvertJulianToNumericString(System.DateTime theDate) {

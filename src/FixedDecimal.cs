@@ -49,7 +49,7 @@ namespace CYRIVO.VisualRPG.Runtime {
         else result = result - shiftedHalf[resultDecimals];
       }
 
-      decimal result2 = FixateDecimal(28 - resultDecimals, resultDecimals, result, checkOverflow);
+      decimal result2 = FixateDecimal((int)Limits.MaxDigits - resultDecimals, resultDecimals, result, checkOverflow);
       globalRemainder = (isRoundUp) ? 0 : f1 - (result2 * f2);
       return result2;
     }
@@ -113,8 +113,7 @@ namespace CYRIVO.VisualRPG.Runtime {
 
 
     public static decimal FixateDecimal(int digits, int decimals, decimal number, bool checkOverflow) {
-      var result = DataConversions.FixateDecimal(digits, decimals, number, checkOverflow);
-      return result;
+      return DataConversions.FixateDecimal(digits, decimals, number, checkOverflow);
     }
 
     public static decimal FixateI4(int digits, int decimals, int number, bool checkOverflow) {

@@ -172,7 +172,7 @@ namespace CYRIVO.VisualRPG.Runtime
 					}
 					else
 					{
-						int index = (int)(c - 48) - 1;
+						int index = (c - 48) - 1;
 
 						if (replacementValues != null && index >= 0 && index <= (replacementValues.Length - 1))
 						{

@@ -238,8 +238,7 @@ namespace CYRIVO.VisualRPG.Runtime
             Assembly assembly = findAssemblyInCache(assemblyName);
             if (assembly != null)
             {
-                var type = assembly.GetType(typeName, false, true);
-                return type;
+                return assembly.GetType(typeName, false, true);
             }
             return null;
         }

@@ -229,9 +229,9 @@ namespace CYRIVO.VisualRPG.Runtime {
 		}
 
 		private static decimal stringToBinary(ref string buffer, int precision, int scale) { // Supporting Binary or Float
-			if (scale > 28)
+			if (scale > (int)FixedDecimal.Limits.MaxDecimalDigits)
 				throw new ArgumentException(
-					string.Format(string.Format("Digits is greater than {0}", 28)));
+					string.Format("Digits is greater than {0}", (int)FixedDecimal.Limits.MaxDecimalDigits));
 
 			decimal scaleRules = FixedDecimal.inversePowersOfTen[scale];
 
