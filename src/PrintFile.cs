@@ -31,7 +31,7 @@ namespace CYRIVO.VisualRPG.Runtime
         /// <summary>
         /// Used to retrieve extended data through the file adapter
         /// </summary>
-        private Hashtable Hashtable;
+        private Hashtable extendedResults;
 
         /// <summary>
         /// Gets the lowercase logical filename of this object as defined in the Definition Specification.
@@ -133,9 +133,9 @@ namespace CYRIVO.VisualRPG.Runtime
                     throw exception;
                 }
 
-                this.Hashtable = this.file.ExtendedResults;
+                this.extendedResults = this.file.ExtendedResults;
 
-                return (int)this.Hashtable["PrintableWidth"];
+                return (int)this.extendedResults["PrintableWidth"];
             }
         }
 
@@ -153,9 +153,9 @@ namespace CYRIVO.VisualRPG.Runtime
                     throw exception;
                 }
 
-                this.Hashtable = this.file.ExtendedResults;
+                this.extendedResults = this.file.ExtendedResults;
                 
-                return (int)this.Hashtable["PrintableLength"];
+                return (int)this.extendedResults["PrintableLength"];
             }
         }
 
@@ -173,9 +173,9 @@ namespace CYRIVO.VisualRPG.Runtime
                     throw exception;
                 }
 
-                this.Hashtable = this.file.ExtendedResults;
+                this.extendedResults = this.file.ExtendedResults;
 
-                return (int)this.Hashtable["CursorY"];
+                return (int)this.extendedResults["CursorY"];
             }
         }
 
@@ -196,9 +196,9 @@ namespace CYRIVO.VisualRPG.Runtime
                     throw exception;
                 }
 
-                this.Hashtable = this.file.ExtendedResults;
-                int height = (int)this.Hashtable["PrintableLength"];
-                int cury = (int)this.Hashtable["CursorY"];
+                this.extendedResults = this.file.ExtendedResults;
+                int height = (int)this.extendedResults["PrintableLength"];
+                int cury = (int)this.extendedResults["CursorY"];
                 return height - cury;
             }
         }
@@ -219,8 +219,8 @@ namespace CYRIVO.VisualRPG.Runtime
 
                 int overflowHeight;
  
-                this.Hashtable = this.file.ExtendedResults;
-                overflowHeight = (int)this.Hashtable["OverflowHeight"];
+                this.extendedResults = this.file.ExtendedResults;
+                overflowHeight = (int)this.extendedResults["OverflowHeight"];
 
                 if (overflowHeight < 0)
                 {
@@ -228,7 +228,7 @@ namespace CYRIVO.VisualRPG.Runtime
                 }
                 else
                 {
-                    return (int)this.Hashtable["CursorY"] >= overflowHeight;
+                    return (int)this.extendedResults["CursorY"] >= overflowHeight;
                 }
             }
         }
@@ -487,9 +487,9 @@ namespace CYRIVO.VisualRPG.Runtime
                     throw exception;
                 }
 
-                this.Hashtable = this.file.ExtendedResults;
+                this.extendedResults = this.file.ExtendedResults;
 
-                return (int)this.Hashtable["PageCount"];
+                return (int)this.extendedResults["PageCount"];
             }
         }
 

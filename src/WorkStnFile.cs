@@ -435,7 +435,7 @@ namespace CYRIVO.VisualRPG.Runtime {
       protected string getIndExpression(DataTable controlTable, string keyword) {
         return getExpression(controlTable, keyword);
       }
-      protected bool getBoolVaue(DataTable ctlTable, string keyword) {
+      protected bool getBoolValue(DataTable ctlTable, string keyword) {
         object o = ctlTable.ExtendedProperties[keyword];
         if (o == null) return false;
         return o.ToString().Equals("True", StringComparison.CurrentCultureIgnoreCase);
@@ -471,7 +471,7 @@ namespace CYRIVO.VisualRPG.Runtime {
         DisplayRecords = getIndExpression(controlTable, "sfldsp");
         DisplayFields = getIndExpression(controlTable, "sfldspctl");
         InitFields = getIndExpression(controlTable, "sflinz");
-        InitNotActive = getBoolVaue(controlTable, "sflrna");
+        InitNotActive = getBoolValue(controlTable, "sflrna");
         SubfilePageStr = getExpression(controlTable, "sflpag");
         SubfileSizeStr = getExpression(controlTable, "sflsiz");
         ProgramQueue = getExpression(controlTable, "sflpgmq");
